@@ -1,0 +1,123 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using System.Resources;
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
+
+namespace TileDashboard.TileService
+{
+    ///////////////////////////////////////////////////////////////////////////////////
+    /// \brief Specialized class for SVGRect
+    ///
+    ///////////////////////////////////////////////////////////////////////////////////
+
+    public class SVGRect : SVGItem
+    {
+        /// <summary>
+        /// Builds one rect item from raw attributes; any attribute may be null and is then skipped,
+        /// leaving the base defaults for colour and transform.
+        /// </summary>
+        public SVGRect(SVGElementType EType, XAttribute Height, XAttribute Width, XAttribute X, XAttribute Y, XAttribute Fill, XAttribute Stroke, XAttribute Transform)
+        {
+            Type = EType;
+
+            if (Height != null && Width != null && X != null && Y != null)
+            {
+                // XAttribute.ToString() yields name="value", so the regex takes the text between
+                // the quotes; for height="40" SH is "40".
+                string SH = Regex.Match(Height.ToString(), "\"([^\"]*)\"").Groups[1].Value;
+                string SW = Regex.Match(Width.ToString(), "\"([^\"]*)\"").Groups[1].Value;
+                string SX = Regex.Match(X.ToString(), "\"([^\"]*)\"").Groups[1].Value;
+                string SY = Regex.Match(Y.ToString(), "\"([^\"]*)\"").Groups[1].Value;
+
+                // Stored order is X,Y,Height,Width; DrawOnCanvas reads index 2 as height and 3 as
+                // width, so both sides must change together.
+                DrawAttributes.Add(SX + "," + SY + "," + SH + "," + SW);
+            }
+
+            // Expects rotate(angle x y) with space-separated values; fewer than three values
+            // throws IndexOutOfRangeException and non-numbers throw FormatException.
+            if (Transform != null)
+            {
+                Regex BracketFilter = new Regex("(?<=\\()[^)]*(?=\\))", RegexOptions.IgnoreCase);
+
+                // The lookaround regex takes the text inside the first pair of brackets, so
+                // "rotate(45 10 20)" gives ["45","10","20"].
+                string[] Values = BracketFilter.Match(Transform.ToString()).ToString().Split(' ');
+
+                this.Transform.Angle = float.Parse(Values[0]);
+                this.Transform.X = float.Parse(Values[1]);
+                this.Transform.Y = float.Parse(Values[2]);
+            }
+
+            if (Stroke != null)
+            {
+                // Only six-digit hex is read; a three-digit form like #fff makes Substring throw.
+                // Alpha is always opaque.
+                if (Stroke.ToString().Contains('#'))
+                {
+                    // For stroke="#1a2b3c", Split('#')[1] is 1a2b3c" and the first two characters
+                    // "1a" give r = 26.
+                    int r = int.Parse(Stroke.ToString().Split('#')[1].Substring(0, 2), System.Globalization.NumberStyles.HexNumber);
+                    int g = int.Parse(Stroke.ToString().Split('#')[1].Substring(2, 2), System.Globalization.NumberStyles.HexNumber);
+                    int b = int.Parse(Stroke.ToString().Split('#')[1].Substring(4, 2), System.Globalization.NumberStyles.HexNumber);
+
+                    PenColor = Color.FromArgb(r, g, b);
+                }
+                else if (Stroke.ToString().Contains("rgb"))
+                {
+                    // For rgb(10,20,30) the bracket content splits on commas into "10","20","30";
+                    // int.Parse tolerates the spaces in "10, 20, 30".
+                    Regex rx = new Regex("(?<=\\()[^)]*(?=\\))", RegexOptions.IgnoreCase);
+                    string[] ParamStrings = rx.Match(Stroke.ToString()).ToString().Split(',');
+
+                    int r = int.Parse(ParamStrings[0]);
+                    int g = int.Parse(ParamStrings[1]);
+                    int b = int.Parse(ParamStrings[2]);
+
+                    PenColor = Color.FromArgb(r, g, b);
+                }
+                else
+                {
+                    // Any other value is taken as a known colour name; Color.FromName on an
+                    // unknown name returns a colour with zero ARGB rather than throwing.
+                    string ColorString = Regex.Match(Stroke.ToString(), "\"([^\"]*)\"").Groups[1].Value;
+
+                    PenColor = Color.FromName(ColorString);
+                }
+            }
+
+            if (Fill != null)
+            {
+                if (Fill.ToString().Contains('#'))
+                {
+                    int r = int.Parse(Fill.ToString().Split('#')[1].Substring(0, 2), System.Globalization.NumberStyles.HexNumber);
+                    int g = int.Parse(Fill.ToString().Split('#')[1].Substring(2, 2), System.Globalization.NumberStyles.HexNumber);
+                    int b = int.Parse(Fill.ToString().Split('#')[1].Substring(4, 2), System.Globalization.NumberStyles.HexNumber);
+
+                    FillColor = Color.FromArgb(r, g, b);
+                }
+                else if (Fill.ToString().Contains("rgb"))
+                {
+                    Regex rx = new Regex("(?<=\\()[^)]*(?=\\))", RegexOptions.IgnoreCase);
+                    string[] ParamStrings = rx.Match(Fill.ToString()).ToString().Split(',');
+
+                    int r = int.Parse(ParamStrings[0]);
+                    int g = int.Parse(ParamStrings[1]);
+                    int b = int.Parse(ParamStrings[2]);
+
+                    FillColor = Color.FromArgb(r, g, b);
+                }
+                else
+                {
+                    // "none" leaves FillColor at its default so the renderer's Transparent check
+                    // can skip the fill; a stroke of "none" has no such guard.
+                    string ColorString = Regex.Match(Fill.ToString(), "\"([^\"]*)\"").Groups[1].Value;
+                    if (ColorString != "none")
+                        FillColor = Color.FromName(ColorString);
+                }
+            }
+        }
+    }
+}
