@@ -35,7 +35,7 @@ namespace TileDashboard.View
 
         private Dictionary<int, Bitmap> BitmapSet = new Dictionary<int,Bitmap>();
         private TileOrientation _Orientation = TileOrientation.cwO;
-        private ControlState _Controlstate = ControlState.DEACTIVATE;
+        private ControlState _Controlstate = ControlState.State0;
         private TrackState trackstate = TrackState.Free;
         private int AllowedStates = 0;
 
@@ -112,7 +112,7 @@ namespace TileDashboard.View
                 AllowedStates = TileImages.Count;
 
             _Orientation = TileOrientation.cwO;
-            _Controlstate = ControlState.DEACTIVATE;
+            _Controlstate = ControlState.State0;
 
             UpdateBitmap();
 
