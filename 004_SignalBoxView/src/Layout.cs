@@ -166,7 +166,7 @@ namespace SignalBox.View
             LastselectedTile = tmp;
 
             Controls.Add(tmp);
-            _presenter.TileChanged(tmp.UniqueID, Identification, Theme + "," + TileName, tmp.Location.X, tmp.Location.Y, tmp.Controlstate, tmp.ControlID, tmp.TrackID, tmp.Orientation);
+            _presenter.TileChanged(tmp.UniqueID, tmp.Identification, Theme + "," + TileName, tmp.Location.X, tmp.Location.Y, tmp.Controlstate, tmp.ControlID, tmp.TrackID, tmp.Orientation);
         }
 
         /// <summary>
@@ -203,7 +203,7 @@ namespace SignalBox.View
             // OnMouseUp treat this tile as the one being dragged.
             selectedTile = tmp;
             StickedToMouse = true;
-            _presenter.TileChanged(tmp.UniqueID, Identification, Theme + "," + TileName, tmp.Location.X, tmp.Location.Y, tmp.Controlstate, tmp.ControlID, tmp.TrackID, tmp.Orientation);
+            _presenter.TileChanged(tmp.UniqueID, tmp.Identification, Theme + "," + TileName, tmp.Location.X, tmp.Location.Y, tmp.Controlstate, tmp.ControlID, tmp.TrackID, tmp.Orientation);
 
         }
 

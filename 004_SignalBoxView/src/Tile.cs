@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
+using TileDashboard.TileService;
 
 namespace SignalBox.View
 {
@@ -49,7 +50,7 @@ namespace SignalBox.View
         #region Base fields
 
         private TileOrientation _Orientation = TileOrientation.cwO;
-        private ControlState controlstate = ControlState.white;
+        private ControlState controlstate = ControlState.State0;
         private TrackState trackstate = TrackState.Free;
         private int AllowedStates = 0; // The number of control states allowed by the object - for track fragments (diagonal and crossings) this is set to half the number of bitmap images, as the second half of the Value-Bitmap is for representing used / unused track state. For all other Tiles it's set to the number of Bitmaps per Tile.
 

@@ -18,6 +18,11 @@ namespace SignalBox.Tests
             Raise(control, "OnMouseUp", button);
         }
 
+        public static void Move(Control control)
+        {
+            Raise(control, "OnMouseMove", MouseButtons.None);
+        }
+
         public static void Click(Control control, MouseButtons button)
         {
             Press(control, button);
