@@ -35,16 +35,17 @@ namespace SignalBox.View
         /// </summary>
         public virtual string SelectLayoutToOpenLocation()
         {
-            using (OpenFileDialog dialog = new OpenFileDialog())
-            {
-                dialog.Filter = LayoutFilter;
-                return dialog.ShowDialog(this) == DialogResult.OK ? dialog.FileName : string.Empty;
-            }
+            return SelectLayoutLocation(new OpenFileDialog());
         }
 
         public virtual string SelectLayoutToSaveLocation()
         {
-            using (SaveFileDialog dialog = new SaveFileDialog())
+            return SelectLayoutLocation(new SaveFileDialog());
+        }
+
+        private string SelectLayoutLocation(FileDialog dialog)
+        {
+            using (dialog)
             {
                 dialog.Filter = LayoutFilter;
                 return dialog.ShowDialog(this) == DialogResult.OK ? dialog.FileName : string.Empty;
