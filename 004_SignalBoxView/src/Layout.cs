@@ -563,13 +563,13 @@ namespace SignalBox.View
                             // which quadrant the release point is in. If the release has the same
                             // Y as the press, no branch matches and the lasso stays empty.
                             if ((MouseLocation.X >= multiselectStart.X) && (MouseLocation.Y < multiselectStart.Y))
-                                LassoRectangle = new Rectangle(MouseLocation.X, MouseLocation.Y, Math.Abs(MouseLocation.X - multiselectStart.X), Math.Abs(MouseLocation.Y - multiselectStart.Y));
+                                LassoRectangle = new Rectangle(multiselectStart.X, MouseLocation.Y, Math.Abs(MouseLocation.X - multiselectStart.X), Math.Abs(MouseLocation.Y - multiselectStart.Y));
                             if ((MouseLocation.X >= multiselectStart.X) && (MouseLocation.Y > multiselectStart.Y))
-                                LassoRectangle = new Rectangle(MouseLocation.X, multiselectStart.Y, Math.Abs(MouseLocation.X - multiselectStart.X), Math.Abs(multiselectStart.Y - MouseLocation.Y));
+                                LassoRectangle = new Rectangle(multiselectStart.X, multiselectStart.Y, Math.Abs(MouseLocation.X - multiselectStart.X), Math.Abs(multiselectStart.Y - MouseLocation.Y));
                             if ((MouseLocation.X <= multiselectStart.X) && (MouseLocation.Y < multiselectStart.Y))
-                                LassoRectangle = new Rectangle(multiselectStart.X, MouseLocation.Y, Math.Abs(multiselectStart.X - MouseLocation.X), Math.Abs(multiselectStart.Y - MouseLocation.Y));
+                                LassoRectangle = new Rectangle(MouseLocation.X, MouseLocation.Y, Math.Abs(multiselectStart.X - MouseLocation.X), Math.Abs(multiselectStart.Y - MouseLocation.Y));
                             if ((MouseLocation.X <= multiselectStart.X) && (MouseLocation.Y > multiselectStart.Y))
-                                LassoRectangle = new Rectangle(multiselectStart.X, multiselectStart.Y, Math.Abs(multiselectStart.X - MouseLocation.X), Math.Abs(multiselectStart.Y - MouseLocation.Y));
+                                LassoRectangle = new Rectangle(MouseLocation.X, multiselectStart.Y, Math.Abs(multiselectStart.X - MouseLocation.X), Math.Abs(multiselectStart.Y - MouseLocation.Y));
 
                             // Every tile is deselected first, then each tile touching the lasso
                             // rectangle is added to the set, even if it only partly overlaps.

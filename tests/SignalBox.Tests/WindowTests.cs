@@ -138,6 +138,28 @@ namespace SignalBox.Tests
         }
 
         [Fact]
+        public void AFrameDrawnInAnyDirectionPicksTheTilesUnderItForAGroupDrag()
+        {
+            Open("1 Track,straight 0 _ _", "2 Track,straight 96 _ _", "3 Track,straight 192 _ _");
+            Menu("EditMode");
+            // Down-right over tile 2, then up-left over tile 3; each pick is dragged 5 right, 70 down.
+            foreach (int[] frame in new[] { new[] { 90, 4, 140, 40 }, new[] { 230, 40, 180, 4 } })
+            {
+                MouseAt(frame[0], frame[1]);
+                Mouse.Press(_layout, MouseButtons.Left);
+                MouseAt(frame[2], frame[3]);
+                Mouse.Release(_layout, MouseButtons.Left);
+                Mouse.Press(_layout, MouseButtons.Left);
+                MouseAt(frame[2] + 5, frame[3] + 70);
+                Mouse.Move(_layout);
+                Mouse.Release(_layout, MouseButtons.Left);
+            }
+            SaveCloseAndOpen();
+
+            Assert.Equal(new[] { new Point(0, 0), new Point(96, 64), new Point(192, 64) }, Tiles.Select(t => t.Location));
+        }
+
+        [Fact]
         public void EditModeDisablesTheTiles()
         {
             Menu("Track.straight.Add");
