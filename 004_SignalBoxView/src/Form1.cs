@@ -131,7 +131,8 @@ namespace SignalBox.View
 
         /// <summary>
         /// One submenu a category of the TileFactory, one a tile in it: Add puts the tile on the
-        /// panel, Place sticks it to the mouse until the next click.
+        /// panel, Place turns Edit mode on, so that the panel gets the clicks over the tile, and
+        /// sticks it to the mouse until the next click.
         /// </summary>
         private void FillTilesMenu()
         {
@@ -143,7 +144,7 @@ namespace SignalBox.View
                 {
                     ToolStripMenuItem tileMenu = new ToolStripMenuItem(tileName);
                     tileMenu.DropDownItems.Add(MenuItem("&Add", category + "." + tileName + ".Add", (s, e) => layout.AddTile(identificationTextBox.Text, category, tileName)));
-                    tileMenu.DropDownItems.Add(MenuItem("&Place with the mouse", category + "." + tileName + ".Place", (s, e) => layout.AddAndDragTile(identificationTextBox.Text, category, tileName)));
+                    tileMenu.DropDownItems.Add(MenuItem("&Place with the mouse", category + "." + tileName + ".Place", (s, e) => { layout.EditMode = true; layout.AddAndDragTile(identificationTextBox.Text, category, tileName); }));
                     categoryMenu.DropDownItems.Add(tileMenu);
                 }
                 tilesMenu.DropDownItems.Add(categoryMenu);

@@ -117,8 +117,8 @@ namespace SignalBox.Tests
         [Fact]
         public void PlacedTileFollowsTheMouseAndSnapsToTheGridWhenMoved()
         {
-            Menu("EditMode");
             Menu("Track.straight.Place");
+            Assert.True(_layout.EditMode);
             Tile tile = Tiles.Single();
             MouseAt(100, 70);
             Mouse.Move(_layout);
