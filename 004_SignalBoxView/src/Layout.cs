@@ -208,12 +208,34 @@ namespace SignalBox.View
         }
 
 
+        /// <summary>
+        /// Empties the panel: its tiles leave the broadcasts and are freed, and no tile stays held,
+        /// framed or picked.
+        /// </summary>
         public void Clear()
         {
+            Tile[] tiles = new Tile[Controls.Count];
+            Controls.CopyTo(tiles, 0);
             Controls.Clear();
+            foreach (Tile t in tiles)
+                ReleaseTile(t);
+            selectedTile = null;
+            StickedToMouse = false;
+            multiselectedTiles.Clear();
+            setupselectedTiles.Clear();
             this.EditMode = false;
             this.SetupMode = false;
             this.LastselectedTile = null;
+        }
+
+        /// <summary>
+        /// Unsubscribes a tile that has left the panel from the broadcasts and frees it.
+        /// </summary>
+        private void ReleaseTile(Tile t)
+        {
+            ControlChangeArrived -= t.ActOnControlStateChange;
+            TrackChangeArrived -= t.ActOnTrackStateChange;
+            t.Dispose();
         }
 
 
@@ -386,29 +408,31 @@ namespace SignalBox.View
         {
             if (this.EditMode)
             {
-                Graphics g = this.CreateGraphics();
-                Pen p = new Pen(System.Drawing.Color.LightGray);
-                int GridSize = 32;
-                for (int i = 0; i <= this.Size.Width / GridSize; i++)
+                using (Graphics g = this.CreateGraphics())
+                using (Pen p = new Pen(System.Drawing.Color.LightGray))
                 {
-                    g.DrawLine(p, i * GridSize, 0, i * GridSize, this.Size.Height);
-                }
-                for (int i = 0; i <= this.Size.Height / GridSize; i++)
-                {
-                    g.DrawLine(p, 0, i * GridSize, this.Size.Width, i * GridSize);
+                    int GridSize = 32;
+                    for (int i = 0; i <= this.Size.Width / GridSize; i++)
+                    {
+                        g.DrawLine(p, i * GridSize, 0, i * GridSize, this.Size.Height);
+                    }
+                    for (int i = 0; i <= this.Size.Height / GridSize; i++)
+                    {
+                        g.DrawLine(p, 0, i * GridSize, this.Size.Width, i * GridSize);
+                    }
                 }
             }
             else
             {
-                Graphics g = this.CreateGraphics();
-                g.Clear(System.Drawing.Color.FromKnownColor(System.Drawing.KnownColor.Control));
+                using (Graphics g = this.CreateGraphics())
+                    g.Clear(System.Drawing.Color.FromKnownColor(System.Drawing.KnownColor.Control));
             }
             base.OnPaint(e);
         }
 
         /// <summary>
         /// Delete removes the last selected tile and every lasso-selected tile, telling the
-        /// presenter about each one.
+        /// presenter about each one, and forgets them.
         /// </summary>
         protected override void OnKeyDown(KeyEventArgs e)
         {
@@ -418,6 +442,8 @@ namespace SignalBox.View
                 {
                     Controls.Remove(LastselectedTile);
                     _presenter.TileRemoved(LastselectedTile.UniqueID);
+                    ReleaseTile(LastselectedTile);
+                    LastselectedTile = null;
                 }
                 if (multiselectedTiles.Count > 0)
                 {
@@ -425,7 +451,9 @@ namespace SignalBox.View
                     {
                         Controls.Remove(_);
                         _presenter.TileRemoved(((Tile)_).UniqueID);
+                        ReleaseTile((Tile)_);
                     }
+                    multiselectedTiles.Clear();
                 }
                 e.Handled = true;
             }

@@ -199,12 +199,13 @@ namespace SignalBox.View
             // Everything the base Button painted is cleared, so only the tile image is visible.
             pevent.Graphics.Clear(this.BackColor);
 
-            // The brightened image is drawn only for this paint, and this.Image keeps the
-            // unmodified bitmap.
+            // The brightened image is drawn only for this paint and disposed after it, and
+            // this.Image keeps the unmodified bitmap.
             if (!_Selected)
                 pevent.Graphics.DrawImage(this.Image, this.ClientRectangle);
             else
-                pevent.Graphics.DrawImage(this.AdjustBrightness((Bitmap)this.Image, 30), this.ClientRectangle);
+                using (Bitmap bright = this.AdjustBrightness((Bitmap)this.Image, 30))
+                    pevent.Graphics.DrawImage(bright, this.ClientRectangle);
         }
 
         /// <summary>
@@ -324,9 +325,8 @@ namespace SignalBox.View
 
         private void UpdateBitmap()
         {
-            // The 1x1 placeholder is always replaced by one of the branches below; it only gives
-            // map a value before the branches run.
-            Bitmap map = new Bitmap(1, 1);
+            // One of the branches below gives map its value.
+            Bitmap map;
 
             // Track fragments have separate images for occupied track, offset by 24 from the free track images
             if (SourceType.Contains("Track"))
@@ -354,7 +354,11 @@ namespace SignalBox.View
                 case TileOrientation.cw270: map.RotateFlip(RotateFlipType.Rotate270FlipNone); break;
             }
 
+            // The image shown before is a copy made here, so it is freed once replaced.
+            Image old = this.Image;
             this.Image = map;
+            if (old != null)
+                old.Dispose();
             // The button takes the size of the image. A rotation of 90 or 270 swaps width and
             // height on non-square images.
             this.Size = map.Size;
@@ -436,11 +440,11 @@ namespace SignalBox.View
                 new float[] {0, 1, 0, 0, 0},
                 new float[] {0, 0, 1, 0, 0},
                 new float[] {0, 0, 0, 1, 0},
-                new float[] {FinalValue, FinalValue, FinalValue, 1, 1}
+                new float[] {FinalValue, FinalValue, FinalValue, 0, 1}
             };
 
             // The last matrix row is the translation row, so each colour channel is shifted by
-            // FinalValue while the identity diagonal keeps the original colours.
+            // FinalValue while the identity diagonal keeps the original colours and alpha.
             ColorMatrix NewColorMatrix = new ColorMatrix(FloatColorMatrix);
             ImageAttributes Attributes = new ImageAttributes();
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using SignalBox.View;
@@ -94,6 +95,22 @@ namespace SignalBox.Tests
             Cursor.Position = _layout.PointToScreen(new Point(x, y));
         }
 
+        /// <summary>
+        /// Drags a frame over the panel from one point to another.
+        /// </summary>
+        private void Frame(int fromX, int fromY, int toX, int toY)
+        {
+            MouseAt(fromX, fromY);
+            Mouse.Press(_layout, MouseButtons.Left);
+            MouseAt(toX, toY);
+            Mouse.Release(_layout, MouseButtons.Left);
+        }
+
+        private void Press(Keys key)
+        {
+            typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(_layout, new object[] { new KeyEventArgs(key) });
+        }
+
         private static Color Shown(Tile tile)
         {
             return ((Bitmap)tile.Image).GetPixel(16, 16);
@@ -145,10 +162,7 @@ namespace SignalBox.Tests
             // Down-right over tile 2, then up-left over tile 3; each pick is dragged 5 right, 70 down.
             foreach (int[] frame in new[] { new[] { 90, 4, 140, 40 }, new[] { 230, 40, 180, 4 } })
             {
-                MouseAt(frame[0], frame[1]);
-                Mouse.Press(_layout, MouseButtons.Left);
-                MouseAt(frame[2], frame[3]);
-                Mouse.Release(_layout, MouseButtons.Left);
+                Frame(frame[0], frame[1], frame[2], frame[3]);
                 Mouse.Press(_layout, MouseButtons.Left);
                 MouseAt(frame[2] + 5, frame[3] + 70);
                 Mouse.Move(_layout);
@@ -157,6 +171,42 @@ namespace SignalBox.Tests
             SaveCloseAndOpen();
 
             Assert.Equal(new[] { new Point(0, 0), new Point(96, 64), new Point(192, 64) }, Tiles.Select(t => t.Location));
+        }
+
+        [Fact]
+        public void DeleteRemovesThePickedTileAndTheFramedTilesForGood()
+        {
+            Open("1 Track,straight 0 _ _", "2 Track,straight 96 _ _", "3 Track,straight 192 _ _");
+            Menu("EditMode");
+            MouseAt(16, 16);
+            Mouse.Click(_layout, MouseButtons.Left);
+            Press(Keys.Delete);
+            Frame(90, 4, 140, 40);
+            Press(Keys.Delete);
+            // A later click on the panel drags and reports none of the deleted tiles.
+            MouseAt(300, 300);
+            Mouse.Click(_layout, MouseButtons.Left);
+
+            SaveCloseAndOpen();
+
+            Assert.Equal(new[] { "3" }, Tiles.Select(t => t.UniqueID));
+        }
+
+        [Fact]
+        public void OpenForgetsTheTilesFramedInTheLayoutBefore()
+        {
+            Open("1 Track,straight 0 _ _", "2 Track,straight 96 _ _");
+            Menu("EditMode");
+            Frame(90, 4, 140, 40);
+
+            Open("1 Track,straight 0 _ _", "2 Track,straight 32 W1 _");
+            Menu("EditMode");
+            MouseAt(300, 300);
+            Mouse.Click(_layout, MouseButtons.Left);
+            SaveCloseAndOpen();
+
+            Assert.Equal(new[] { new Point(0, 0), new Point(32, 0) }, Tiles.Select(t => t.Location));
+            Assert.Equal(new[] { "_", "W1" }, Tiles.Select(t => t.ControlID));
         }
 
         [Fact]
