@@ -367,7 +367,7 @@ namespace TileDashboard.View
         /// </summary>
         private void UpdateBitmap()
         {
-            Bitmap temp = new Bitmap(1, 1);
+            Bitmap temp;
             if (_SourceType.Contains("Track"))
             {
                 if (trackstate == TrackState.Free)
@@ -394,7 +394,11 @@ namespace TileDashboard.View
                     temp.RotateFlip(RotateFlipType.Rotate270FlipNone);
                     break;
             }
+            // The image shown before is a copy made here, so it is freed once replaced.
+            Image old = this.Image;
             this.Image = temp;
+            if (old != null)
+                old.Dispose();
             // The button is sized to the picture. After a 90 or 270 degree turn of a non-square
             // image, width and height swap.
             this.Size = temp.Size;            
@@ -402,8 +406,8 @@ namespace TileDashboard.View
         }
 
         /// <summary>
-        /// The last matrix row adds Value/255 to red, green and blue. For example, 30 adds about
-        /// 0.118, so a channel at 100 ends near 130, capped at 255.
+        /// The last matrix row adds Value/255 to red, green and blue and leaves alpha as it is. For
+        /// example, 30 adds about 0.118, so a channel at 100 ends near 130, capped at 255.
         /// </summary>
         private Bitmap AdjustBrightness(Bitmap Image, int Value)
         {
@@ -416,7 +420,7 @@ namespace TileDashboard.View
         new float[] { 0, 1, 0, 0, 0 },
         new float[] { 0, 0, 1, 0, 0 },
         new float[] { 0, 0, 0, 1, 0 },
-        new float[] { brightness, brightness, brightness, 1, 1 }
+        new float[] { brightness, brightness, brightness, 0, 1 }
     };
 
             System.Drawing.Imaging.ColorMatrix cm = new System.Drawing.Imaging.ColorMatrix(matrix);

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Drawing;
+using System.Reflection;
 using System.Windows.Forms;
 using TileDashboard.View;
 using Xunit;
@@ -82,6 +83,25 @@ namespace SignalBox.Tests
             Assert.Equal(25, Shown(tile));
             tile.HandleTrackStateChange("7", 0);
             Assert.Equal(1, Shown(tile));
+        }
+
+        [Fact]
+        public void SelectedTileIsPaintedBrighterWithItsClearPartsLeftClear()
+        {
+            // Grey on the left half, clear on the right.
+            Bitmap picture = new Bitmap(16, 16);
+            using (Graphics g = Graphics.FromImage(picture))
+                g.FillRectangle(Brushes.Gray, 0, 0, 8, 16);
+            Tile tile = new Tile("1", "Signals,semaphoremain", new Dictionary<int, Bitmap> { { 0, picture } });
+            tile.BackColor = Color.Blue;
+            tile.Selected = true;
+
+            Bitmap painted = new Bitmap(16, 16);
+            using (Graphics g = Graphics.FromImage(painted))
+                typeof(Control).GetMethod("OnPaint", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tile, new object[] { new PaintEventArgs(g, tile.ClientRectangle) });
+
+            Assert.True(painted.GetPixel(4, 8).R > Color.Gray.R);
+            Assert.Equal(Color.Blue.ToArgb(), painted.GetPixel(12, 8).ToArgb());
         }
 
         [Fact]
