@@ -164,14 +164,16 @@ namespace SignalBox.TileService
 
 
                 // Only the key text before the first underscore is compared with the tile name.
-                if (Regex.IsMatch(((string)Elem.Key).Split('_')[0], rgx))
+                // Entries stored as strings are skipped, as in GetAvailableTiles.
+                if (Elem.Value is byte[] && Regex.IsMatch(((string)Elem.Key).Split('_')[0], rgx))
                 {
                     SortedTable.Add((string)Elem.Key, LoadSvgOntoBitmap(Encoding.ASCII.GetString((byte[])Elem.Value), BackgroundColor));
                 }
             }
 
-            // Dictionary.Add throws if two keys map to the same number, for example "X_s" and
-            // "X_0" both give 0, and "X_occ" and "X_s_y" both give 24.
+            // Two keys may map to the same number, for example "X_s" and "X_0" both give 0, and
+            // "X_occ" and "X_s_y" both give 24. They stand for the same state, and the later key
+            // in sorted order gives its picture.
             foreach (KeyValuePair<string, Bitmap> Elem in SortedTable)
             {
                 string[] Desc = Elem.Key.Split('_');
@@ -180,7 +182,7 @@ namespace SignalBox.TileService
                 switch (Desc.Count())
                 {
                     case 1:
-                        Resulttable.Add(0, Elem.Value);
+                        Resulttable[0] = Elem.Value;
                         break;
                     case 2:
                         switch (Desc[1])
@@ -188,33 +190,33 @@ namespace SignalBox.TileService
                             //specials
                             case "occ":
                                 // "occ" takes 24, which is the same slot as a three-segment "_s_"
-                                // key.
-                                Resulttable.Add(24, Elem.Value);
+                                // key; the later of the two is kept.
+                                Resulttable[24] = Elem.Value;
                                 break;
                             case "s":
-                                Resulttable.Add(0, Elem.Value);
+                                Resulttable[0] = Elem.Value;
                                 break;
                             case "tl":
                             case "t":
-                                Resulttable.Add(1, Elem.Value);
+                                Resulttable[1] = Elem.Value;
                                 break;
                             case "tr":
-                                Resulttable.Add(2, Elem.Value);
+                                Resulttable[2] = Elem.Value;
                                 break;
                             //sems and hp0, hp1, hp2 etc
                             case "VR0":
                             case "SH0":
                             case "HP0":
-                                Resulttable.Add(0, Elem.Value);
+                                Resulttable[0] = Elem.Value;
                                 break;
                             case "VR1":
                             case "SH1":
                             case "HP1":
-                                Resulttable.Add(1, Elem.Value);
+                                Resulttable[1] = Elem.Value;
                                 break;
                             case "VR2":
                             case "HP2":
-                                Resulttable.Add(2, Elem.Value);
+                                Resulttable[2] = Elem.Value;
                                 break;
                             //numbered elements
                             case "0":
@@ -242,7 +244,7 @@ namespace SignalBox.TileService
                             case "22":
                             case "23":
                                 // A numbered suffix keeps its own value, so "Track_7" gives 7.
-                                Resulttable.Add(int.Parse(Desc[1]), Elem.Value);
+                                Resulttable[int.Parse(Desc[1])] = Elem.Value;
                                 break;
                             default:
                                 break;
@@ -253,14 +255,14 @@ namespace SignalBox.TileService
                         switch (Desc[1])
                         {
                             case "s":
-                                Resulttable.Add(24, Elem.Value);
+                                Resulttable[24] = Elem.Value;
                                 break;
                             case "tl":
                             case "t":
-                                Resulttable.Add(25, Elem.Value);
+                                Resulttable[25] = Elem.Value;
                                 break;
                             case "tr":
-                                Resulttable.Add(26, Elem.Value);
+                                Resulttable[26] = Elem.Value;
                                 break;
                             case "0":
                             case "1":
@@ -287,7 +289,7 @@ namespace SignalBox.TileService
                             case "22":
                             case "23":
                                 // Offset by 24, so "Track_7_x" gives 31.
-                                Resulttable.Add(int.Parse(Desc[1]) + 24, Elem.Value);
+                                Resulttable[int.Parse(Desc[1]) + 24] = Elem.Value;
                                 break;
                             default:
                                 break;
@@ -431,7 +433,7 @@ namespace SignalBox.TileService
                                 {
                                     case "MAbs":
                                         PolyLineCoords = Elem.Actions[CurrentOffset + 1].Split(',');
-                                        Start = new PointF(float.Parse(PolyLineCoords[0].Replace('.', ',')), float.Parse(PolyLineCoords[1].Replace('.', ',')));
+                                        Start = new PointF(float.Parse(PolyLineCoords[0], CultureInfo.InvariantCulture), float.Parse(PolyLineCoords[1], CultureInfo.InvariantCulture));
                                         FormPolygone.Add(Start);
                                         CurrentOffset++;
                                         CurrentOffset++;
@@ -444,7 +446,7 @@ namespace SignalBox.TileService
                                         break;
                                     case "LAbs":
                                         PolyLineCoords = Elem.Actions[CurrentOffset + 1].Split(',');
-                                        var ToPoint = new PointF(float.Parse(PolyLineCoords[0].Replace('.', ',')), float.Parse(PolyLineCoords[1].Replace('.', ',')));
+                                        var ToPoint = new PointF(float.Parse(PolyLineCoords[0], CultureInfo.InvariantCulture), float.Parse(PolyLineCoords[1], CultureInfo.InvariantCulture));
                                         gr.DrawLine(new Pen(Elem.PenColor, Elem.PenWidth), Start, ToPoint);
                                         Start = ToPoint;
                                         FormPolygone.Add(Start);
@@ -453,14 +455,14 @@ namespace SignalBox.TileService
                                         break;
                                     case "MRel":
                                         PolyLineCoords = Elem.Actions[CurrentOffset + 1].Split(',');
-                                        Start = new PointF(Start.X + float.Parse(PolyLineCoords[0].Replace('.', ',')), Start.Y + float.Parse(PolyLineCoords[1].Replace('.', ',')));
+                                        Start = new PointF(Start.X + float.Parse(PolyLineCoords[0], CultureInfo.InvariantCulture), Start.Y + float.Parse(PolyLineCoords[1], CultureInfo.InvariantCulture));
                                         FormPolygone.Add(Start);
                                         CurrentOffset++;
                                         CurrentOffset++;
                                         break;
                                     case "LRel":
                                         PolyLineCoords = Elem.Actions[CurrentOffset + 1].Split(',');
-                                        PointF next = new PointF(Start.X + float.Parse(PolyLineCoords[0].Replace('.', ',')), Start.Y + float.Parse(PolyLineCoords[1].Replace('.', ',')));
+                                        PointF next = new PointF(Start.X + float.Parse(PolyLineCoords[0], CultureInfo.InvariantCulture), Start.Y + float.Parse(PolyLineCoords[1], CultureInfo.InvariantCulture));
                                         gr.DrawLine(new Pen(Elem.PenColor, Elem.PenWidth), Start, next);
                                         Start = next;
                                         FormPolygone.Add(Start);
@@ -494,10 +496,10 @@ namespace SignalBox.TileService
                             // at 6,6 with size 8 by 8. A circle without all three attributes has
                             // no Actions, and indexing it throws.
                             string[] CircleCenter = Elem.Actions[0].Split(',');
-                            var X = float.Parse(CircleCenter[0]) - float.Parse(CircleCenter[2]);
-                            var Y = float.Parse(CircleCenter[1]) - float.Parse(CircleCenter[2]);
-                            var Width = 2 * float.Parse(CircleCenter[2]);
-                            var Height = 2 * float.Parse(CircleCenter[2]);
+                            var X = float.Parse(CircleCenter[0], CultureInfo.InvariantCulture) - float.Parse(CircleCenter[2], CultureInfo.InvariantCulture);
+                            var Y = float.Parse(CircleCenter[1], CultureInfo.InvariantCulture) - float.Parse(CircleCenter[2], CultureInfo.InvariantCulture);
+                            var Width = 2 * float.Parse(CircleCenter[2], CultureInfo.InvariantCulture);
+                            var Height = 2 * float.Parse(CircleCenter[2], CultureInfo.InvariantCulture);
 
                             gr.DrawEllipse(new Pen(Elem.PenColor, Elem.PenWidth), X, Y, Width, Height);
                             // A fill left as Transparent, from "none" or no fill attribute, is not
@@ -509,15 +511,15 @@ namespace SignalBox.TileService
                             // The order is x, y, height, width, as built by the rect constructor.
                             string[] RectPos = Elem.Actions[0].Split(',');
 
-                            var RectX = float.Parse(RectPos[0]);
-                            var RectY = float.Parse(RectPos[1]);
+                            var RectX = float.Parse(RectPos[0], CultureInfo.InvariantCulture);
+                            var RectY = float.Parse(RectPos[1], CultureInfo.InvariantCulture);
 
-                            var RectHeight = float.Parse(RectPos[2]);
-                            var RectWidth = float.Parse(RectPos[3]);
+                            var RectHeight = float.Parse(RectPos[2], CultureInfo.InvariantCulture);
+                            var RectWidth = float.Parse(RectPos[3], CultureInfo.InvariantCulture);
 
-                            // Rotation is applied only when the angle and both centre coordinates
-                            // are nonzero. A rotation about a point on an axis is drawn unrotated.
-                            if (Elem.Transform.Angle != 0 && Elem.Transform.X != 0 && Elem.Transform.Y != 0)
+                            // Rotation is applied whenever the angle is nonzero, also about a
+                            // centre on an axis or at the origin.
+                            if (Elem.Transform.Angle != 0)
                             {
 
                                 using (GraphicsPath gp = new GraphicsPath())
@@ -594,13 +596,14 @@ namespace SignalBox.TileService
 
                 if (Stroke != null)
                 {
-                    if (Stroke.ToString().Contains('#'))
+                    if (Stroke.Value.StartsWith("#"))
                     {
-                        // Reads the six hex digits after '#', so "#ff0000" gives 255,0,0. The
-                        // three-digit form leaves too few characters, and Substring throws.
-                        var R = int.Parse(Stroke.ToString().Split('#')[1].Substring(0, 2), NumberStyles.HexNumber);
-                        var G = int.Parse(Stroke.ToString().Split('#')[1].Substring(2, 2), NumberStyles.HexNumber);
-                        var B = int.Parse(Stroke.ToString().Split('#')[1].Substring(4, 2), NumberStyles.HexNumber);
+                        // Reads the six hex digits after '#', so "#ff0000" gives 255,0,0, and the
+                        // three-digit form "#f00" the same. A paint referenced as "url(#id)" is
+                        // not a colour and is taken as a name, which draws nothing.
+                        var R = int.Parse(HexDigits(Stroke).Substring(0, 2), NumberStyles.HexNumber);
+                        var G = int.Parse(HexDigits(Stroke).Substring(2, 2), NumberStyles.HexNumber);
+                        var B = int.Parse(HexDigits(Stroke).Substring(4, 2), NumberStyles.HexNumber);
                         PenColor = Color.FromArgb(R, G, B);
 
                     }
@@ -626,11 +629,11 @@ namespace SignalBox.TileService
                 }
                 if (Fill != null)
                 {
-                    if (Fill.ToString().Contains('#'))
+                    if (Fill.Value.StartsWith("#"))
                     {
-                        var R = int.Parse(Fill.ToString().Split('#')[1].Substring(0, 2), NumberStyles.HexNumber);
-                        var G = int.Parse(Fill.ToString().Split('#')[1].Substring(2, 2), NumberStyles.HexNumber);
-                        var B = int.Parse(Fill.ToString().Split('#')[1].Substring(4, 2), NumberStyles.HexNumber);
+                        var R = int.Parse(HexDigits(Fill).Substring(0, 2), NumberStyles.HexNumber);
+                        var G = int.Parse(HexDigits(Fill).Substring(2, 2), NumberStyles.HexNumber);
+                        var B = int.Parse(HexDigits(Fill).Substring(4, 2), NumberStyles.HexNumber);
                         FillColor = Color.FromArgb(R, G, B);
                     }
                     else if (Fill.ToString().Contains("rgb"))
@@ -653,6 +656,17 @@ namespace SignalBox.TileService
 
                 }
             }
+            /// <summary>
+            /// The six hex digits of a "#rrggbb" colour, or of a "#rgb" one with each digit doubled.
+            /// </summary>
+            private static string HexDigits(XAttribute Colour)
+            {
+                string Digits = Colour.Value.Substring(1);
+                if (Digits.Length == 3)
+                    Digits = new string(new char[] { Digits[0], Digits[0], Digits[1], Digits[1], Digits[2], Digits[2] });
+                return Digits;
+            }
+
             /// <summary>
             /// Circle constructor: stores "cx,cy,r" as the single action.
             /// </summary>
@@ -680,11 +694,11 @@ namespace SignalBox.TileService
 
                 if (Stroke != null)
                 {
-                    if (Stroke.ToString().Contains('#'))
+                    if (Stroke.Value.StartsWith("#"))
                     {
-                        var R = int.Parse(Stroke.ToString().Split('#')[1].Substring(0, 2), NumberStyles.HexNumber);
-                        var G = int.Parse(Stroke.ToString().Split('#')[1].Substring(2, 2), NumberStyles.HexNumber);
-                        var B = int.Parse(Stroke.ToString().Split('#')[1].Substring(4, 2), NumberStyles.HexNumber);
+                        var R = int.Parse(HexDigits(Stroke).Substring(0, 2), NumberStyles.HexNumber);
+                        var G = int.Parse(HexDigits(Stroke).Substring(2, 2), NumberStyles.HexNumber);
+                        var B = int.Parse(HexDigits(Stroke).Substring(4, 2), NumberStyles.HexNumber);
                         PenColor = Color.FromArgb(R, G, B);
 
                     }
@@ -707,11 +721,11 @@ namespace SignalBox.TileService
                 }
                 if (Fill != null)
                 {
-                    if (Fill.ToString().Contains('#'))
+                    if (Fill.Value.StartsWith("#"))
                     {
-                        var R = int.Parse(Fill.ToString().Split('#')[1].Substring(0, 2), NumberStyles.HexNumber);
-                        var G = int.Parse(Fill.ToString().Split('#')[1].Substring(2, 2), NumberStyles.HexNumber);
-                        var B = int.Parse(Fill.ToString().Split('#')[1].Substring(4, 2), NumberStyles.HexNumber);
+                        var R = int.Parse(HexDigits(Fill).Substring(0, 2), NumberStyles.HexNumber);
+                        var G = int.Parse(HexDigits(Fill).Substring(2, 2), NumberStyles.HexNumber);
+                        var B = int.Parse(HexDigits(Fill).Substring(4, 2), NumberStyles.HexNumber);
                         FillColor = Color.FromArgb(R, G, B);
                     }
                     else if (Fill.ToString().Contains("rgb"))
@@ -756,21 +770,24 @@ namespace SignalBox.TileService
                 if (Transform != null)
                 {
                     System.Text.RegularExpressions.Regex cordsRegex = new System.Text.RegularExpressions.Regex(@"(?<=\()[^)]*(?=\))", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-                    // The rotate arguments must be space-separated: "rotate(45 10 20)" gives angle
-                    // 45 about 10,20. A comma-separated form fails to parse.
-                    TransformValues = cordsRegex.Match(Transform.ToString()).ToString().Split(' ');
-                    this.Transform.Angle = float.Parse(TransformValues[0]);
-                    this.Transform.X = float.Parse(TransformValues[1]);
-                    this.Transform.Y = float.Parse(TransformValues[2]);
+                    // The rotate arguments are separated by spaces or commas: "rotate(45 10 20)"
+                    // gives angle 45 about 10,20, and "rotate(45)" angle 45 about the origin.
+                    TransformValues = cordsRegex.Match(Transform.ToString()).ToString().Split(new char[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
+                    this.Transform.Angle = float.Parse(TransformValues[0], CultureInfo.InvariantCulture);
+                    if (TransformValues.Length > 2)
+                    {
+                        this.Transform.X = float.Parse(TransformValues[1], CultureInfo.InvariantCulture);
+                        this.Transform.Y = float.Parse(TransformValues[2], CultureInfo.InvariantCulture);
+                    }
 
                 }
                 if (Stroke != null)
                 {
-                    if (Stroke.ToString().Contains('#'))
+                    if (Stroke.Value.StartsWith("#"))
                     {
-                        var R = int.Parse(Stroke.ToString().Split('#')[1].Substring(0, 2), NumberStyles.HexNumber);
-                        var G = int.Parse(Stroke.ToString().Split('#')[1].Substring(2, 2), NumberStyles.HexNumber);
-                        var B = int.Parse(Stroke.ToString().Split('#')[1].Substring(4, 2), NumberStyles.HexNumber);
+                        var R = int.Parse(HexDigits(Stroke).Substring(0, 2), NumberStyles.HexNumber);
+                        var G = int.Parse(HexDigits(Stroke).Substring(2, 2), NumberStyles.HexNumber);
+                        var B = int.Parse(HexDigits(Stroke).Substring(4, 2), NumberStyles.HexNumber);
                         PenColor = Color.FromArgb(R, G, B);
 
                     }
@@ -792,11 +809,11 @@ namespace SignalBox.TileService
                 }
                 if (Fill != null)
                 {
-                    if (Fill.ToString().Contains('#'))
+                    if (Fill.Value.StartsWith("#"))
                     {
-                        var R = int.Parse(Fill.ToString().Split('#')[1].Substring(0, 2), NumberStyles.HexNumber);
-                        var G = int.Parse(Fill.ToString().Split('#')[1].Substring(2, 2), NumberStyles.HexNumber);
-                        var B = int.Parse(Fill.ToString().Split('#')[1].Substring(4, 2), NumberStyles.HexNumber);
+                        var R = int.Parse(HexDigits(Fill).Substring(0, 2), NumberStyles.HexNumber);
+                        var G = int.Parse(HexDigits(Fill).Substring(2, 2), NumberStyles.HexNumber);
+                        var B = int.Parse(HexDigits(Fill).Substring(4, 2), NumberStyles.HexNumber);
                         FillColor = Color.FromArgb(R, G, B);
                     }
                     else if (Fill.ToString().Contains("rgb"))

@@ -46,6 +46,19 @@ namespace TileDashboard.TileService
         /// at angle 0 about the point (0,0).
         /// </summary>
         public Rotation Transform = new Rotation();
+
+        /// <summary>
+        /// The six hex digits of a "#rrggbb" colour, or of a "#rgb" one with each digit doubled.
+        /// A paint referenced as "url(#id)" is no such colour: it is taken as a colour name, which
+        /// draws nothing.
+        /// </summary>
+        protected static string HexDigits(System.Xml.Linq.XAttribute Colour)
+        {
+            string digits = Colour.Value.Substring(1);
+            if (digits.Length == 3)
+                digits = new string(new char[] { digits[0], digits[0], digits[1], digits[1], digits[2], digits[2] });
+            return digits;
+        }
     }
 
     /// <summary>
@@ -101,13 +114,12 @@ namespace TileDashboard.TileService
                 #region Process the pen colour
 
                 //Check to see if the string is a RGB hex triplet
-                if (Stroke.ToString().Contains('#'))
+                if (Stroke.Value.StartsWith("#"))
                 {
-                    // The text after the first '#' must hold at least six hex digits. A
-                    // three-digit short form makes Substring throw. Alpha is always opaque here.
-                    int red = int.Parse(Stroke.ToString().Split('#')[1].Substring(0, 2), System.Globalization.NumberStyles.HexNumber);
-                    int green = int.Parse(Stroke.ToString().Split('#')[1].Substring(2, 2), System.Globalization.NumberStyles.HexNumber);
-                    int blue = int.Parse(Stroke.ToString().Split('#')[1].Substring(4, 2), System.Globalization.NumberStyles.HexNumber);
+                    // Six hex digits, or the three-digit short form. Alpha is always opaque here.
+                    int red = int.Parse(HexDigits(Stroke).Substring(0, 2), System.Globalization.NumberStyles.HexNumber);
+                    int green = int.Parse(HexDigits(Stroke).Substring(2, 2), System.Globalization.NumberStyles.HexNumber);
+                    int blue = int.Parse(HexDigits(Stroke).Substring(4, 2), System.Globalization.NumberStyles.HexNumber);
                     PenColor = Color.FromArgb(red, green, blue);
                 }
                 else if (Stroke.ToString().Contains("rgb"))
@@ -144,13 +156,12 @@ namespace TileDashboard.TileService
             {
                 #region Process the filling colour
                 // The checks run in order: '#' first, then "rgb", then a named colour.
-                if (Fill.ToString().Contains('#'))
+                if (Fill.Value.StartsWith("#"))
                 {
-                    // As for the stroke, six hex digits are needed after '#'. A shorter value
-                    // throws, and the colour is always opaque.
-                    int red = int.Parse(Fill.ToString().Split('#')[1].Substring(0, 2), System.Globalization.NumberStyles.HexNumber);
-                    int green = int.Parse(Fill.ToString().Split('#')[1].Substring(2, 2), System.Globalization.NumberStyles.HexNumber);
-                    int blue = int.Parse(Fill.ToString().Split('#')[1].Substring(4, 2), System.Globalization.NumberStyles.HexNumber);
+                    // As for the stroke, six or three hex digits, and the colour is always opaque.
+                    int red = int.Parse(HexDigits(Fill).Substring(0, 2), System.Globalization.NumberStyles.HexNumber);
+                    int green = int.Parse(HexDigits(Fill).Substring(2, 2), System.Globalization.NumberStyles.HexNumber);
+                    int blue = int.Parse(HexDigits(Fill).Substring(4, 2), System.Globalization.NumberStyles.HexNumber);
                     FillColor = Color.FromArgb(red, green, blue);
                 }
                 else if (Fill.ToString().Contains("rgb"))
@@ -244,13 +255,13 @@ namespace TileDashboard.TileService
                 #region Process the pen colour
 
                 //Check to see if the string is a RGB hex triplet
-                if (Stroke.ToString().Contains('#'))
+                if (Stroke.Value.StartsWith("#"))
                 {
-                    // Same rules as the circle: six hex digits after '#', and the colour is
-                    // opaque.
-                    int red = int.Parse(Stroke.ToString().Split('#')[1].Substring(0, 2), System.Globalization.NumberStyles.HexNumber);
-                    int green = int.Parse(Stroke.ToString().Split('#')[1].Substring(2, 2), System.Globalization.NumberStyles.HexNumber);
-                    int blue = int.Parse(Stroke.ToString().Split('#')[1].Substring(4, 2), System.Globalization.NumberStyles.HexNumber);
+                    // Same rules as the circle: six or three hex digits after '#', and the colour
+                    // is opaque.
+                    int red = int.Parse(HexDigits(Stroke).Substring(0, 2), System.Globalization.NumberStyles.HexNumber);
+                    int green = int.Parse(HexDigits(Stroke).Substring(2, 2), System.Globalization.NumberStyles.HexNumber);
+                    int blue = int.Parse(HexDigits(Stroke).Substring(4, 2), System.Globalization.NumberStyles.HexNumber);
                     PenColor = Color.FromArgb(red, green, blue);
                 }
                 else if (Stroke.ToString().Contains("rgb"))
@@ -283,12 +294,12 @@ namespace TileDashboard.TileService
             {
                 #region Process the filling colour
                 // The checks run in order: '#' first, then "rgb", then a named colour.
-                if (Fill.ToString().Contains('#'))
+                if (Fill.Value.StartsWith("#"))
                 {
-                    // Six hex digits are needed after '#', or Substring throws.
-                    int red = int.Parse(Fill.ToString().Split('#')[1].Substring(0, 2), System.Globalization.NumberStyles.HexNumber);
-                    int green = int.Parse(Fill.ToString().Split('#')[1].Substring(2, 2), System.Globalization.NumberStyles.HexNumber);
-                    int blue = int.Parse(Fill.ToString().Split('#')[1].Substring(4, 2), System.Globalization.NumberStyles.HexNumber);
+                    // Six or three hex digits after '#'.
+                    int red = int.Parse(HexDigits(Fill).Substring(0, 2), System.Globalization.NumberStyles.HexNumber);
+                    int green = int.Parse(HexDigits(Fill).Substring(2, 2), System.Globalization.NumberStyles.HexNumber);
+                    int blue = int.Parse(HexDigits(Fill).Substring(4, 2), System.Globalization.NumberStyles.HexNumber);
                     FillColor = Color.FromArgb(red, green, blue);
                 }
                 else if (Fill.ToString().Contains("rgb"))

@@ -36,32 +36,34 @@ namespace TileDashboard.TileService
                 DrawAttributes.Add(SX + "," + SY + "," + SH + "," + SW);
             }
 
-            // Expects rotate(angle x y) with space-separated values; fewer than three values
-            // throws IndexOutOfRangeException and non-numbers throw FormatException.
+            // Expects rotate(angle x y) or rotate(angle), the values separated by spaces or commas
+            // and read with a decimal point in any culture; non-numbers throw FormatException.
             if (Transform != null)
             {
                 Regex BracketFilter = new Regex("(?<=\\()[^)]*(?=\\))", RegexOptions.IgnoreCase);
 
                 // The lookaround regex takes the text inside the first pair of brackets, so
                 // "rotate(45 10 20)" gives ["45","10","20"].
-                string[] Values = BracketFilter.Match(Transform.ToString()).ToString().Split(' ');
+                string[] Values = BracketFilter.Match(Transform.ToString()).ToString().Split(new char[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
 
-                this.Transform.Angle = float.Parse(Values[0]);
-                this.Transform.X = float.Parse(Values[1]);
-                this.Transform.Y = float.Parse(Values[2]);
+                this.Transform.Angle = float.Parse(Values[0], System.Globalization.CultureInfo.InvariantCulture);
+                if (Values.Length > 2)
+                {
+                    this.Transform.X = float.Parse(Values[1], System.Globalization.CultureInfo.InvariantCulture);
+                    this.Transform.Y = float.Parse(Values[2], System.Globalization.CultureInfo.InvariantCulture);
+                }
             }
 
             if (Stroke != null)
             {
-                // Only six-digit hex is read; a three-digit form like #fff makes Substring throw.
-                // Alpha is always opaque.
-                if (Stroke.ToString().Contains('#'))
+                // Six-digit hex or the three-digit form like #fff is read. Alpha is always opaque.
+                if (Stroke.Value.StartsWith("#"))
                 {
-                    // For stroke="#1a2b3c", Split('#')[1] is 1a2b3c" and the first two characters
+                    // For stroke="#1a2b3c" the digits are 1a2b3c, and the first two characters
                     // "1a" give r = 26.
-                    int r = int.Parse(Stroke.ToString().Split('#')[1].Substring(0, 2), System.Globalization.NumberStyles.HexNumber);
-                    int g = int.Parse(Stroke.ToString().Split('#')[1].Substring(2, 2), System.Globalization.NumberStyles.HexNumber);
-                    int b = int.Parse(Stroke.ToString().Split('#')[1].Substring(4, 2), System.Globalization.NumberStyles.HexNumber);
+                    int r = int.Parse(HexDigits(Stroke).Substring(0, 2), System.Globalization.NumberStyles.HexNumber);
+                    int g = int.Parse(HexDigits(Stroke).Substring(2, 2), System.Globalization.NumberStyles.HexNumber);
+                    int b = int.Parse(HexDigits(Stroke).Substring(4, 2), System.Globalization.NumberStyles.HexNumber);
 
                     PenColor = Color.FromArgb(r, g, b);
                 }
@@ -90,11 +92,11 @@ namespace TileDashboard.TileService
 
             if (Fill != null)
             {
-                if (Fill.ToString().Contains('#'))
+                if (Fill.Value.StartsWith("#"))
                 {
-                    int r = int.Parse(Fill.ToString().Split('#')[1].Substring(0, 2), System.Globalization.NumberStyles.HexNumber);
-                    int g = int.Parse(Fill.ToString().Split('#')[1].Substring(2, 2), System.Globalization.NumberStyles.HexNumber);
-                    int b = int.Parse(Fill.ToString().Split('#')[1].Substring(4, 2), System.Globalization.NumberStyles.HexNumber);
+                    int r = int.Parse(HexDigits(Fill).Substring(0, 2), System.Globalization.NumberStyles.HexNumber);
+                    int g = int.Parse(HexDigits(Fill).Substring(2, 2), System.Globalization.NumberStyles.HexNumber);
+                    int b = int.Parse(HexDigits(Fill).Substring(4, 2), System.Globalization.NumberStyles.HexNumber);
 
                     FillColor = Color.FromArgb(r, g, b);
                 }

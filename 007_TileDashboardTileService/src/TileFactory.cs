@@ -4,6 +4,7 @@ using System.Collections;
 using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Drawing2D;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -137,13 +138,14 @@ namespace TileDashboard.TileService
                 //Process filename
                 string RegexStringToCompare = @"(^|\s)" + TileName + @"(\s|$)";
                 // Matches on the key's prefix before '_' against TileName; TileName is inserted
-                // unescaped, so regex characters in it change the match.
-                if (Regex.IsMatch(((string)(entry.Key)).Split('_')[0], RegexStringToCompare))
+                // unescaped, so regex characters in it change the match. String entries are
+                // skipped, as in GetAvailableTiles.
+                if (entry.Value is byte[] && Regex.IsMatch(((string)(entry.Key)).Split('_')[0], RegexStringToCompare))
                     IndividualTileBitmaps.Add((string)(entry.Key), LoadSvgOntoBitmap(Encoding.ASCII.GetString((byte[])(entry.Value)), BackgroundColor));
             }
 
-            // The sorted order only fixes iteration order; the keys come from suffixes, so two
-            // files mapping to one state throw ArgumentException from Add.
+            // The keys come from suffixes, so two files may map to one state; the later file in
+            // sorted order gives its picture.
             foreach (KeyValuePair<string, Bitmap> kvp in IndividualTileBitmaps)
             {
                 string[] suffix = kvp.Key.Split('_');
@@ -153,34 +155,34 @@ namespace TileDashboard.TileService
                 switch (suffix.Count())
                 {
                     case 1:
-                        ControlBitmaps.Add(0, kvp.Value);
+                        ControlBitmaps[0] = kvp.Value;
                         break;
 
                     case 2:
                         switch (suffix[1])
                         {
                             case "occ":
-                                // "occ" takes key 24, which collides with a three-part "_s_" or
-                                // "_0_" file of the same tile.
-                                ControlBitmaps.Add(24, kvp.Value);
+                                // "occ" takes key 24, as does a three-part "_s_" or "_0_" file
+                                // of the same tile; the later of the two is kept.
+                                ControlBitmaps[24] = kvp.Value;
                                 break;
                             case "s":
                             case "VR0":
                             case "SH0":
                             case "HP0":
-                                ControlBitmaps.Add(0, kvp.Value);
+                                ControlBitmaps[0] = kvp.Value;
                                 break;
                             case "tl":
                             case "t":
                             case "VR1":
                             case "SH1":
                             case "HP1":
-                                ControlBitmaps.Add(1, kvp.Value);
+                                ControlBitmaps[1] = kvp.Value;
                                 break;
                             case "tr":
                             case "VR2":
                             case "HP2":
-                                ControlBitmaps.Add(2, kvp.Value);
+                                ControlBitmaps[2] = kvp.Value;
                                 break;
                             case "0":
                             case "1":
@@ -208,7 +210,7 @@ namespace TileDashboard.TileService
                             case "23":
                                 // A numeric suffix is the state directly, so "name_7" becomes key
                                 // 7.
-                                ControlBitmaps.Add(Int32.Parse(suffix[1]), kvp.Value);
+                                ControlBitmaps[Int32.Parse(suffix[1])] = kvp.Value;
                                 break;
                         }
                         break;
@@ -218,16 +220,16 @@ namespace TileDashboard.TileService
                         switch (suffix[1])
                         {
                             case "s":
-                                ControlBitmaps.Add(24, kvp.Value);
+                                ControlBitmaps[24] = kvp.Value;
                                 break;
                             case "tl":
                             case "t":
                                 // Second-layer keys are 24 plus the first-layer number, so
                                 // "name_tl_x" becomes 25.
-                                ControlBitmaps.Add(25, kvp.Value);
+                                ControlBitmaps[25] = kvp.Value;
                                 break;
                             case "tr":
-                                ControlBitmaps.Add(26, kvp.Value);
+                                ControlBitmaps[26] = kvp.Value;
                                 break;
                             case "0":
                             case "1":
@@ -255,7 +257,7 @@ namespace TileDashboard.TileService
                             case "23":
                                 // For "name_5_x" the key is 24 + 5 = 29; the highest possible is
                                 // 47.
-                                ControlBitmaps.Add(24 + Int32.Parse(suffix[1]), kvp.Value);
+                                ControlBitmaps[24 + Int32.Parse(suffix[1])] = kvp.Value;
                                 break;
                         }
                         break;
@@ -377,10 +379,9 @@ namespace TileDashboard.TileService
                                     {
                                         case "MAbs": //move to
                                             Separator = item.DrawAttributes[i + 1].Split(',');
-                                            // The '.' to ',' swap makes the numbers parse only
-                                            // under a culture with a comma decimal separator;
-                                            // circle and rect parsing does no such swap.
-                                            Origin = new PointF(Single.Parse(Separator[0].Replace('.', ',')), Single.Parse(Separator[1].Replace('.', ',')));
+                                            // The numbers have a decimal point in any culture,
+                                            // as in circles and rects.
+                                            Origin = new PointF(Single.Parse(Separator[0], CultureInfo.InvariantCulture), Single.Parse(Separator[1], CultureInfo.InvariantCulture));
                                             FillPolygon.Add(Origin);
                                             i++; i++;
                                             continue;
@@ -394,7 +395,7 @@ namespace TileDashboard.TileService
 
                                         case "LAbs": // line to
                                             Separator = item.DrawAttributes[i + 1].Split(',');
-                                            PointF LineEnd = new PointF(Single.Parse(Separator[0].Replace('.', ',')), Single.Parse(Separator[1].Replace('.', ',')));
+                                            PointF LineEnd = new PointF(Single.Parse(Separator[0], CultureInfo.InvariantCulture), Single.Parse(Separator[1], CultureInfo.InvariantCulture));
                                             g.DrawLine(new Pen(item.PenColor, item.PenWidth), Origin, LineEnd);
                                             Origin = LineEnd;
                                             FillPolygon.Add(Origin);
@@ -405,14 +406,14 @@ namespace TileDashboard.TileService
                                             Separator = item.DrawAttributes[i + 1].Split(',');
                                             // Relative moves and lines add to the current point:
                                             // from (10,10), "5,-2" gives (15,8).
-                                            Origin = new PointF(Origin.X + Single.Parse(Separator[0].Replace('.', ',')), Origin.Y + Single.Parse(Separator[1].Replace('.', ',')));
+                                            Origin = new PointF(Origin.X + Single.Parse(Separator[0], CultureInfo.InvariantCulture), Origin.Y + Single.Parse(Separator[1], CultureInfo.InvariantCulture));
                                             FillPolygon.Add(Origin);
                                             i++; i++;
                                             continue;
 
                                         case "LRel":
                                             Separator = item.DrawAttributes[i + 1].Split(',');
-                                            PointF LineEndRel = new PointF(Origin.X + Single.Parse(Separator[0].Replace('.', ',')), Origin.Y + Single.Parse(Separator[1].Replace('.', ',')));
+                                            PointF LineEndRel = new PointF(Origin.X + Single.Parse(Separator[0], CultureInfo.InvariantCulture), Origin.Y + Single.Parse(Separator[1], CultureInfo.InvariantCulture));
                                             g.DrawLine(new Pen(item.PenColor, item.PenWidth), Origin, LineEndRel);
                                             Origin = LineEndRel;
                                             FillPolygon.Add(Origin);
@@ -444,10 +445,10 @@ namespace TileDashboard.TileService
                                 string[] Separator = item.DrawAttributes[0].Split(',');
                                 // SVG circles are centre and radius, GDI+ wants a bounding box:
                                 // cx=20, cy=20, r=5 gives a box at (15,15) sized 10 by 10.
-                                float PosX = Single.Parse(Separator[0]) - Single.Parse(Separator[2]);
-                                float PosY = Single.Parse(Separator[1]) - Single.Parse(Separator[2]);
-                                float Width = 2 * Single.Parse(Separator[2]);
-                                float Height = 2 * Single.Parse(Separator[2]);
+                                float PosX = Single.Parse(Separator[0], CultureInfo.InvariantCulture) - Single.Parse(Separator[2], CultureInfo.InvariantCulture);
+                                float PosY = Single.Parse(Separator[1], CultureInfo.InvariantCulture) - Single.Parse(Separator[2], CultureInfo.InvariantCulture);
+                                float Width = 2 * Single.Parse(Separator[2], CultureInfo.InvariantCulture);
+                                float Height = 2 * Single.Parse(Separator[2], CultureInfo.InvariantCulture);
                                 g.DrawEllipse(new Pen(item.PenColor, item.PenWidth), PosX, PosY, Width, Height);
                                 // The outline is drawn before the fill, so the fill covers the
                                 // inner half of the stroke.
@@ -459,17 +460,16 @@ namespace TileDashboard.TileService
                         case SVGElementType.Rect:
                             {
                                 string[] Separator = item.DrawAttributes[0].Split(',');
-                                float PosX = Single.Parse(Separator[0]);
-                                float PosY = Single.Parse(Separator[1]);
+                                float PosX = Single.Parse(Separator[0], CultureInfo.InvariantCulture);
+                                float PosY = Single.Parse(Separator[1], CultureInfo.InvariantCulture);
                                 // Index 3 is width and 2 is height, following the order stored by
                                 // SVGRect.
-                                float Width = Single.Parse(Separator[3]);
-                                float Height = Single.Parse(Separator[2]);
+                                float Width = Single.Parse(Separator[3], CultureInfo.InvariantCulture);
+                                float Height = Single.Parse(Separator[2], CultureInfo.InvariantCulture);
 
-                                // Rotation is only applied when angle, X and Y are all non-zero;
-                                // rotating about a centre on an axis, such as x = 0, is drawn
-                                // unrotated.
-                                if (item.Transform.Angle != 0 && item.Transform.X != 0 && item.Transform.Y != 0)
+                                // Rotation is applied whenever the angle is non-zero, also about
+                                // a centre on an axis, such as x = 0.
+                                if (item.Transform.Angle != 0)
                                 {
                                     using (System.Drawing.Drawing2D.GraphicsPath Path = new System.Drawing.Drawing2D.GraphicsPath())
                                     {

@@ -27,6 +27,23 @@ namespace SignalBox.Tests
         }
 
         [Fact]
+        public void ShortHexColoursAreReadAndReferencedPaintDrawsNothing()
+        {
+            SVGCircle circle = new SVGCircle(SVGElementType.Circle, A("cx", "5"), A("cy", "6"), A("r", "2"), A("fill", "url(#shade)"), A("stroke", "#f00"), null, null);
+            Assert.Equal(Color.FromArgb(255, 0, 0), circle.PenColor);
+            Assert.Equal(0, circle.FillColor.A);
+            Assert.Equal(new[] { "5,6,2" }, circle.DrawAttributes);
+
+            SVGRect rect = new SVGRect(SVGElementType.Rect, null, null, null, null, A("fill", "url(#shade)"), A("stroke", "#00f"), null);
+            Assert.Equal(0, rect.FillColor.A);
+            Assert.Equal(Color.FromArgb(0, 0, 255), rect.PenColor);
+
+            SVGPath path = new SVGPath(SVGElementType.Path, A("d", "M1,2L3,4"), A("fill", "#0f0"), A("stroke", "url(#shade)"), null, null);
+            Assert.Equal(Color.FromArgb(0, 255, 0), path.FillColor);
+            Assert.Equal(0, path.PenColor.A);
+        }
+
+        [Fact]
         public void PathIsSplitIntoCommandAndCoordinatePairs()
         {
             SVGPath path = new SVGPath(SVGElementType.Path, A("d", "M10,20L30,40l5,5m1,1C1,2 3,4 5,6z"), null, null, null, null);
@@ -46,6 +63,13 @@ namespace SignalBox.Tests
             Assert.Equal(10f, rect.Transform.X);
             Assert.Equal(20f, rect.Transform.Y);
             Assert.Equal(Color.FromArgb(255, 0, 0), rect.FillColor);
+
+            Culture.In("de-DE", () =>
+            {
+                SVGRect turned = new SVGRect(SVGElementType.Rect, null, null, null, null, null, null, A("transform", "rotate(22.5 10.5 20)"));
+                Assert.Equal(22.5f, turned.Transform.Angle);
+                Assert.Equal(10.5f, turned.Transform.X);
+            });
         }
     }
 }
