@@ -105,7 +105,7 @@ namespace SignalBox.View
                 this.trackIDTextBox,
                 new ToolStripLabel("Identification:"),
                 this.identificationTextBox,
-                MenuItem("Apply to the picked tiles", "ApplySetup", (s, e) => layout.SetSetupSelectedFiles(controlIDTextBox.Text, trackIDTextBox.Text, identificationTextBox.Text))});
+                MenuItem("Apply to the picked tiles", "ApplySetup", (s, e) => layout.SetSetupSelectedTiles(controlIDTextBox.Text, trackIDTextBox.Text, identificationTextBox.Text))});
 
             this.tilesMenu = new ToolStripMenuItem("&Tiles");
 

@@ -132,7 +132,7 @@ namespace SignalBox.View
         /// Adds a tile at its default location, makes it the last selected tile and reports it to
         /// the presenter. Every existing UniqueID must parse as an int.
         /// </summary>
-        public void AddTile(string Identification, string Theme, string TileName)
+        public void AddTile(string Identification, string Category, string TileName)
         {
             this.Focus();
             // The new UniqueID is one more than the highest existing one. IDs 3 and 7 give "8",
@@ -143,7 +143,7 @@ namespace SignalBox.View
                 if (int.Parse(t.UniqueID) > Highest) Highest = int.Parse(t.UniqueID);
             }
             Highest++;
-            Tile tmp = new Tile(Highest.ToString(), Theme + "," + TileName, Library.GetBitmap(Theme, TileName, SystemColors.Control));
+            Tile tmp = new Tile(Highest.ToString(), Category + "," + TileName, Library.GetBitmap(Category, TileName, SystemColors.Control));
             // An empty Identification falls back to the tile's UniqueID.
             if (Identification == String.Empty)
                 tmp.Identification = tmp.UniqueID;
@@ -166,14 +166,14 @@ namespace SignalBox.View
             LastselectedTile = tmp;
 
             Controls.Add(tmp);
-            _presenter.TileChanged(tmp.UniqueID, tmp.Identification, Theme + "," + TileName, tmp.Location.X, tmp.Location.Y, tmp.Controlstate, tmp.ControlID, tmp.TrackID, tmp.Orientation);
+            _presenter.TileChanged(tmp.UniqueID, tmp.Identification, Category + "," + TileName, tmp.Location.X, tmp.Location.Y, tmp.Controlstate, tmp.ControlID, tmp.TrackID, tmp.Orientation);
         }
 
         /// <summary>
         /// Like AddTile, but the new tile is stuck to the mouse so the following moves carry it.
         /// OnMouseUp then snaps it to the grid and reports its final place.
         /// </summary>
-        public void AddAndDragTile(string Identification, string Theme, string TileName)
+        public void AddAndDragTile(string Identification, string Category, string TileName)
          {
             this.Focus();
             int Highest = 0;
@@ -182,7 +182,7 @@ namespace SignalBox.View
                 if (int.Parse(t.UniqueID) > Highest) Highest = int.Parse(t.UniqueID);
             }
             Highest++;
-            Tile tmp = new Tile(Highest.ToString(), Theme + "," + TileName, Library.GetBitmap(Theme, TileName, SystemColors.Control));
+            Tile tmp = new Tile(Highest.ToString(), Category + "," + TileName, Library.GetBitmap(Category, TileName, SystemColors.Control));
             if (Identification == String.Empty)
                 tmp.Identification = tmp.UniqueID;
             else
@@ -203,7 +203,7 @@ namespace SignalBox.View
             // OnMouseUp treat this tile as the one being dragged.
             selectedTile = tmp;
             StickedToMouse = true;
-            _presenter.TileChanged(tmp.UniqueID, tmp.Identification, Theme + "," + TileName, tmp.Location.X, tmp.Location.Y, tmp.Controlstate, tmp.ControlID, tmp.TrackID, tmp.Orientation);
+            _presenter.TileChanged(tmp.UniqueID, tmp.Identification, Category + "," + TileName, tmp.Location.X, tmp.Location.Y, tmp.Controlstate, tmp.ControlID, tmp.TrackID, tmp.Orientation);
 
         }
 
@@ -284,7 +284,7 @@ namespace SignalBox.View
         /// and reports each one. The pick list is emptied even when setup mode is off or nothing
         /// was picked.
         /// </summary>
-        public void SetSetupSelectedFiles(string ControlID, string TrackID, string Identification)
+        public void SetSetupSelectedTiles(string ControlID, string TrackID, string Identification)
         {
             if ((SetupMode) && setupselectedTiles.Count > 0)
             {
@@ -313,7 +313,7 @@ namespace SignalBox.View
 
 
         /// <summary>
-        /// Builds a tile from stored data. SourceType must be "Theme,TileName", because the part
+        /// Builds a tile from stored data. SourceType must be "Category,TileName", because the part
         /// after the comma is read by index. The tile is not reported back to the presenter.
         /// </summary>
         public void TileLoaded(string UniqueID, string Identification, string SourceType, int LocationX, int LocationY, int ControlState, string ControlID, string TrackID, int Orientation)
@@ -385,11 +385,11 @@ namespace SignalBox.View
 
                 if (multiselectedTiles.Count > 0)
                 {
-                    foreach (Control _ in multiselectedTiles)
+                    foreach (Tile t in multiselectedTiles)
                     {
 
-                        Point p = new Point(LayoutMouseLocation.X - ((Tile)_).MouseOffsetX, LayoutMouseLocation.Y - ((Tile)_).MouseOffsetY);
-                        _.Location = p;
+                        Point p = new Point(LayoutMouseLocation.X - t.MouseOffsetX, LayoutMouseLocation.Y - t.MouseOffsetY);
+                        t.Location = p;
                     }
                 }
             }
@@ -447,11 +447,11 @@ namespace SignalBox.View
                 }
                 if (multiselectedTiles.Count > 0)
                 {
-                    foreach (Control _ in multiselectedTiles)
+                    foreach (Tile t in multiselectedTiles)
                     {
-                        Controls.Remove(_);
-                        _presenter.TileRemoved(((Tile)_).UniqueID);
-                        ReleaseTile((Tile)_);
+                        Controls.Remove(t);
+                        _presenter.TileRemoved(t.UniqueID);
+                        ReleaseTile(t);
                     }
                     multiselectedTiles.Clear();
                 }
@@ -484,16 +484,16 @@ namespace SignalBox.View
                         // every other tile is deselected.
                         if (multiselectedTiles.Count == 0) //are we not multiselecting tiles?
                         {
-                            foreach (Control _ in Controls)
+                            foreach (Tile t in Controls)
                             {
-                                ((Tile)_).Selected = false;
-                                Rectangle r = new Rectangle(((Tile)_).Location.X, ((Tile)_).Location.Y, ((Tile)_).Size.Width, ((Tile)_).Size.Height);
+                                t.Selected = false;
+                                Rectangle r = new Rectangle(t.Location.X, t.Location.Y, t.Size.Width, t.Size.Height);
                                 if (r.Contains(MouseLocation) && (selectedTile == null))
                                 {
-                                    selectedTile = ((Tile)_);
-                                    ((Tile)_).Selected = true;
-                                    ((Tile)_).MouseOffsetX = MouseLocation.X - selectedTile.Location.X;
-                                    ((Tile)_).MouseOffsetY = MouseLocation.Y - selectedTile.Location.Y;
+                                    selectedTile = t;
+                                    t.Selected = true;
+                                    t.MouseOffsetX = MouseLocation.X - selectedTile.Location.X;
+                                    t.MouseOffsetY = MouseLocation.Y - selectedTile.Location.Y;
                                     // Picking a single tile discards any earlier lasso selection.
                                     multiselectedTiles.Clear();
                                     StickedToMouse = true;
@@ -538,20 +538,20 @@ namespace SignalBox.View
                     {
                         // In setup mode a click toggles each tile under the cursor in or out of
                         // the setup pick list, without moving anything.
-                        foreach (Control _ in Controls)
+                        foreach (Tile t in Controls)
                         {
-                            Rectangle r = new Rectangle(((Tile)_).Location.X, ((Tile)_).Location.Y, ((Tile)_).Size.Width, ((Tile)_).Size.Height);
+                            Rectangle r = new Rectangle(t.Location.X, t.Location.Y, t.Size.Width, t.Size.Height);
                             if (r.Contains(MouseLocation))
                             {
-                                if (setupselectedTiles.Contains(((Tile)_)))
+                                if (setupselectedTiles.Contains(t))
                                 {
-                                    ((Tile)_).Selected = false;
-                                    setupselectedTiles.Remove((Tile)_);
+                                    t.Selected = false;
+                                    setupselectedTiles.Remove(t);
                                 }
                                 else
                                 {
-                                    ((Tile)_).Selected = true;
-                                    setupselectedTiles.Add((Tile)_);
+                                    t.Selected = true;
+                                    setupselectedTiles.Add(t);
                                 }
                             }
                         }
@@ -601,14 +601,14 @@ namespace SignalBox.View
 
                             // Every tile is deselected first, then each tile touching the lasso
                             // rectangle is added to the set, even if it only partly overlaps.
-                            foreach (Control _ in Controls)
+                            foreach (Tile t in Controls)
                             {
-                                ((Tile)_).Selected = false;
-                                Rectangle r = new Rectangle(((Tile)_).Location.X, ((Tile)_).Location.Y, ((Tile)_).Size.Width, ((Tile)_).Size.Height);
+                                t.Selected = false;
+                                Rectangle r = new Rectangle(t.Location.X, t.Location.Y, t.Size.Width, t.Size.Height);
                                 if (r.IntersectsWith(LassoRectangle))
                                 {
-                                    multiselectedTiles.Add(((Tile)_));
-                                    ((Tile)_).Selected = true;
+                                    multiselectedTiles.Add(t);
+                                    t.Selected = true;
                                 }
                             }
                         }
