@@ -337,7 +337,7 @@ namespace SignalBox.View
                 if (trackstate == TrackState.Free)
                     map = new Bitmap(BitmapSet[(int)controlstate]);
                 else
-                    map = new Bitmap(BitmapSet[(int)controlstate + 24]);
+                    map = new Bitmap(BitmapSet[(int)controlstate + (int)ControlState.MaxState]);
             }
             else
             {
@@ -427,11 +427,10 @@ namespace SignalBox.View
         /// </summary>
         private Bitmap AdjustBrightness(Bitmap Image, int Value)
         {
-            Bitmap TempBitmap = Image;
             // Value is scaled to the 0..1 colour range: 30 / 255 ≈ 0.118 is added to each of red,
             // green and blue, and results above 1 are clamped.
-            float FinalValue = (float)Value / 255.0f;
-            Bitmap NewBitmap = new Bitmap(TempBitmap.Width, TempBitmap.Height);
+            float FinalValue = Value / 255.0f;
+            Bitmap NewBitmap = new Bitmap(Image.Width, Image.Height);
             Graphics NewGraphics = Graphics.FromImage(NewBitmap);
 
             // little tweak to bitmap - adjust brightness
@@ -449,7 +448,7 @@ namespace SignalBox.View
             ImageAttributes Attributes = new ImageAttributes();
 
             Attributes.SetColorMatrix(NewColorMatrix);
-            NewGraphics.DrawImage(TempBitmap, new Rectangle(0, 0, TempBitmap.Width, TempBitmap.Height), 0, 0, TempBitmap.Width, TempBitmap.Height, GraphicsUnit.Pixel, Attributes);
+            NewGraphics.DrawImage(Image, new Rectangle(0, 0, Image.Width, Image.Height), 0, 0, Image.Width, Image.Height, GraphicsUnit.Pixel, Attributes);
             Attributes.Dispose();
             NewGraphics.Dispose();
 

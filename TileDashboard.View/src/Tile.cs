@@ -373,7 +373,7 @@ namespace TileDashboard.View
                 if (trackstate == TrackState.Free)
                     temp = new Bitmap(BitmapSet[(int)_Controlstate]);
                 else
-                    temp = new Bitmap(BitmapSet[(int)_Controlstate + 24]);
+                    temp = new Bitmap(BitmapSet[(int)_Controlstate + (int)ControlState.MaxState]);
             }
             else
             {
@@ -411,9 +411,8 @@ namespace TileDashboard.View
         /// </summary>
         private Bitmap AdjustBrightness(Bitmap Image, int Value)
         {
-            Bitmap temp = (Bitmap)Image;
             float brightness = Value / 255.0f; // values from 0 to 1
-            Bitmap bmap = new Bitmap(temp.Width, temp.Height);
+            Bitmap bmap = new Bitmap(Image.Width, Image.Height);
             Graphics g = Graphics.FromImage(bmap);
             float[][] matrix = {
         new float[] { 1, 0, 0, 0, 0 },
@@ -426,8 +425,8 @@ namespace TileDashboard.View
             System.Drawing.Imaging.ColorMatrix cm = new System.Drawing.Imaging.ColorMatrix(matrix);
             System.Drawing.Imaging.ImageAttributes ia = new System.Drawing.Imaging.ImageAttributes();
             ia.SetColorMatrix(cm);
-            g.DrawImage(temp, new Rectangle(0, 0, temp.Width, temp.Height),
-                        0, 0, temp.Width, temp.Height, GraphicsUnit.Pixel, ia);
+            g.DrawImage(Image, new Rectangle(0, 0, Image.Width, Image.Height),
+                        0, 0, Image.Width, Image.Height, GraphicsUnit.Pixel, ia);
             ia.Dispose();
             g.Dispose();
             return bmap;
