@@ -91,7 +91,7 @@ namespace SignalBox.TileService
                     resourceName = resname;
             }
 
-            foreach (DictionaryEntry Elem in GetResourceNames(resourceName))
+            foreach (DictionaryEntry Elem in GetResourceEntries(resourceName))
             {
                 // Entries stored as strings are skipped; only byte arrays are treated as SVG text.
                 if (Elem.Value.GetType() == typeof(string))
@@ -156,7 +156,7 @@ namespace SignalBox.TileService
                     resourceName = resname;
             }
 
-            foreach (DictionaryEntry Elem in GetResourceNames(resourceName))
+            foreach (DictionaryEntry Elem in GetResourceEntries(resourceName))
             {
                 // The anchors make the tile name match the whole first segment: "Cross" matches
                 // "Cross_1" but not "CrossOver_1".
@@ -313,18 +313,16 @@ namespace SignalBox.TileService
         /// <summary>
         /// Reads every entry of the named .resources stream into a list.
         /// </summary>
-        private List<DictionaryEntry> GetResourceNames(string resName)
+        private List<DictionaryEntry> GetResourceEntries(string resName)
         {
             Assembly myAssembly = Assembly.GetCallingAssembly();
-            List<DictionaryEntry> resEntries = new List<DictionaryEntry>();
             using (Stream stream = myAssembly.GetManifestResourceStream(resName))
             using (ResourceReader resourceReader = new ResourceReader(stream))
             {
                 // ToList copies the entries out while the stream is still open. Entries read after
                 // disposal would fail.
-                resEntries = resourceReader.Cast<DictionaryEntry>().ToList();
+                return resourceReader.Cast<DictionaryEntry>().ToList();
             }
-            return resEntries;
         }
         /// <summary>
         /// Draws paths, then circles, then rects, whatever their order in the document. A later
@@ -343,18 +341,15 @@ namespace SignalBox.TileService
             var bmp = new Bitmap(Width, Height);
 
             //parce path levels
-            List<XElement> pathLevel = rootSvgDoc.Descendants("path").ToList();
+            List<XElement> elements = rootSvgDoc.Descendants("path").ToList();
 
           
             // Items is a shared field reused on every call, so it must be cleared before each
             // tile.
             Items.Clear();
 
-            XElement svgElem;
-            foreach (XElement e in pathLevel)
+            foreach (XElement svgElem in elements)
             {
-                svgElem = e;
-
                 Items.Add(new SVGItem(SVGElementType.Path,
                     svgElem.Attribute("d"),  //path
                     svgElem.Attribute("fill"), //fill
@@ -364,13 +359,11 @@ namespace SignalBox.TileService
 
 
             //now we need to draw circles
-            pathLevel.Clear();
-            pathLevel = rootSvgDoc.Descendants("circle").ToList();
+            elements.Clear();
+            elements = rootSvgDoc.Descendants("circle").ToList();
 
-            foreach (XElement e in pathLevel)
+            foreach (XElement svgElem in elements)
             {
-                svgElem = e;
-
                 Items.Add(new SVGItem(SVGElementType.Circle,
                     svgElem.Attribute("cx"),  //cx
                     svgElem.Attribute("cy"),    //cy
@@ -381,13 +374,11 @@ namespace SignalBox.TileService
 
             }
 
-            pathLevel.Clear();
-            pathLevel = rootSvgDoc.Descendants("rect").ToList();
+            elements.Clear();
+            elements = rootSvgDoc.Descendants("rect").ToList();
 
-            foreach (XElement e in pathLevel)
+            foreach (XElement svgElem in elements)
             {
-                svgElem = e;
-
                 Items.Add(new SVGItem(SVGElementType.Rect,
                     svgElem.Attribute("height"),  //height
                     svgElem.Attribute("width"),  //width
@@ -486,9 +477,7 @@ namespace SignalBox.TileService
                             if (Parsed == true)
                             {
                                 SolidBrush drawBrush = new System.Drawing.SolidBrush(Elem.FillColor);
-                                FillMode drawMode = new FillMode();
-                                drawMode = System.Drawing.Drawing2D.FillMode.Alternate;
-                                gr.FillClosedCurve(drawBrush, FormPolygone.ToArray(), drawMode, 0);
+                                gr.FillClosedCurve(drawBrush, FormPolygone.ToArray(), FillMode.Alternate, 0);
                             }
                             break;
                         case SVGElementType.Circle:
@@ -524,13 +513,13 @@ namespace SignalBox.TileService
 
                                 using (GraphicsPath gp = new GraphicsPath())
                                 {
-                                    RectangleF som = new RectangleF(RectX, RectY, RectWidth, RectHeight);
+                                    RectangleF rect = new RectangleF(RectX, RectY, RectWidth, RectHeight);
 
                                     Matrix rotation = new Matrix();
                                     // RotateAt turns the rectangle by Angle degrees about the
                                     // given point before it is drawn.
                                     rotation.RotateAt(Elem.Transform.Angle, new PointF(Elem.Transform.X,Elem.Transform.Y));
-                                    gp.AddRectangle(som);
+                                    gp.AddRectangle(rect);
                                     gp.Transform(rotation);
 
                                     gr.DrawPath(new Pen(Elem.PenColor, Elem.PenWidth), gp);
@@ -648,10 +637,10 @@ namespace SignalBox.TileService
                     }
                     else
                     {
-                        var PenColorStr = Regex.Match(Fill.ToString(), "\"([^\"]*)\"").Groups[1].Value;
+                        var FillColorStr = Regex.Match(Fill.ToString(), "\"([^\"]*)\"").Groups[1].Value;
                         // "none" keeps FillColor Transparent, so the draw step skips the fill.
-                        if(PenColorStr != "none")
-                            FillColor = Color.FromName(PenColorStr);
+                        if(FillColorStr != "none")
+                            FillColor = Color.FromName(FillColorStr);
                     }
 
                 }
@@ -688,8 +677,8 @@ namespace SignalBox.TileService
 
                 if (StrokeWidth != null)
                 {
-                    RadiusStr = Regex.Match(StrokeWidth.ToString(), "\"([^\"]*)\"").Groups[1].Value.Replace(',', '.');
-                    PenWidth = float.Parse(RadiusStr, CultureInfo.InvariantCulture);
+                    string PenThickness = Regex.Match(StrokeWidth.ToString(), "\"([^\"]*)\"").Groups[1].Value.Replace(',', '.');
+                    PenWidth = float.Parse(PenThickness, CultureInfo.InvariantCulture);
                 }
 
                 if (Stroke != null)
@@ -740,9 +729,9 @@ namespace SignalBox.TileService
                     }
                     else
                     {
-                        var PenColorStr = Regex.Match(Fill.ToString(), "\"([^\"]*)\"").Groups[1].Value;
-                        if (PenColorStr != "none")
-                            FillColor = Color.FromName(PenColorStr);
+                        var FillColorStr = Regex.Match(Fill.ToString(), "\"([^\"]*)\"").Groups[1].Value;
+                        if (FillColorStr != "none")
+                            FillColor = Color.FromName(FillColorStr);
                     }
 
                 }
@@ -828,9 +817,9 @@ namespace SignalBox.TileService
                     }
                     else
                     {
-                        var PenColorStr = Regex.Match(Fill.ToString(), "\"([^\"]*)\"").Groups[1].Value;
-                        if (PenColorStr != "none")
-                            FillColor = Color.FromName(PenColorStr);
+                        var FillColorStr = Regex.Match(Fill.ToString(), "\"([^\"]*)\"").Groups[1].Value;
+                        if (FillColorStr != "none")
+                            FillColor = Color.FromName(FillColorStr);
                     }
 
                 }
