@@ -334,10 +334,10 @@ namespace TileDashboard.TileService
         private void ProcessPath(string Path)
         {
             //Regexp string to get the C, c, m, M, z, Z, L, l and " characters (marks where a new step occurs)
-            string CCMMZ = @"(c|C|m|M|z|Z|\""|L|l)";
+            string Pattern = @"(c|C|m|M|z|Z|\""|L|l)";
 
             //Split the string up at the points we have these characters
-            string[] splitData = System.Text.RegularExpressions.Regex.Split(Path, CCMMZ);
+            string[] splitData = System.Text.RegularExpressions.Regex.Split(Path, Pattern);
 
             // The loop advances by hand: a command letter consumes itself and the following
             // segment (two steps), anything else one step. Regex.Split keeps the captured letters,

@@ -74,11 +74,11 @@ namespace TileDashboard.TileService
             foreach (var resource in GetType().Assembly.GetManifestResourceNames())
             {
                 // Substring match, and the last matching resource wins; with no match ResourceName
-                // stays empty and GetResourceNames fails on a null stream.
+                // stays empty and GetResourceEntries fails on a null stream.
                 if (resource.Contains(Category)) { ResourceName = resource; }
             }
 
-            foreach (DictionaryEntry entry in GetResourceNames(ResourceName))
+            foreach (DictionaryEntry entry in GetResourceEntries(ResourceName))
             {
                 // Only byte[] entries are treated as SVG files; string entries in the same
                 // .resources file are ignored.
@@ -133,7 +133,7 @@ namespace TileDashboard.TileService
                 if (resource.Contains(Category)) { ResourceName = resource; }
             }
 
-            foreach (DictionaryEntry entry in GetResourceNames(ResourceName))
+            foreach (DictionaryEntry entry in GetResourceEntries(ResourceName))
             {
                 //Process filename
                 string RegexStringToCompare = @"(^|\s)" + TileName + @"(\s|$)";
@@ -268,12 +268,12 @@ namespace TileDashboard.TileService
 
         //////////////////////////////////////////////////////////////////////
         /// <summary>
-        /// Query the resource for resource-names. Used for iterating through the resulting collection
+        /// Query the resource for its entries. Used for iterating through the resulting collection
         /// </summary>
         /// <param name="resName"> ResourceName in the Assembly</param>
-        /// <returns>List of Assembly resource names</returns>
+        /// <returns>List of the resource's entries</returns>
         ///////////////////////////////////////////////////////////////////////
-        private List<DictionaryEntry> GetResourceNames(string resName)
+        private List<DictionaryEntry> GetResourceEntries(string resName)
         {
 
             // GetCallingAssembly is the caller of this private method, which is this assembly,
@@ -302,40 +302,35 @@ namespace TileDashboard.TileService
             XDocument Doc = XDocument.Parse(Svgfile);
             XElement Root = Doc.Root;
 
-            // The attributes are swapped in the names: ImageHeight holds width and ImageWidth
-            // holds height, and Bitmap(width, height) gets them in the right order.
-            int ImageHeight = Int32.Parse(Regex.Match(Root.Attribute("width").ToString(), "\"([^\"]*)\"").Groups[1].Value);
-            int ImageWidth = Int32.Parse(Regex.Match(Root.Attribute("height").ToString(), "\"([^\"]*)\"").Groups[1].Value);
+            int ImageWidth = Int32.Parse(Regex.Match(Root.Attribute("width").ToString(), "\"([^\"]*)\"").Groups[1].Value);
+            int ImageHeight = Int32.Parse(Regex.Match(Root.Attribute("height").ToString(), "\"([^\"]*)\"").Groups[1].Value);
 
             // Non-integer sizes such as "32.5" or "32px" make Int32.Parse throw, which GetBitmap
             // does not catch.
-            Bitmap canvas = new Bitmap(ImageHeight, ImageWidth);
+            Bitmap canvas = new Bitmap(ImageWidth, ImageHeight);
 
-            List<XElement> pathsegments = Root.Descendants("path").ToList();
+            List<XElement> elements = Root.Descendants("path").ToList();
             // Items is shared across calls, so it must be cleared before each file or earlier
             // tiles would be drawn again.
             Items.Clear();
-            foreach (var path in pathsegments)
+            foreach (XElement element in elements)
             {
-                XElement element = path as XElement;
                 Items.Add(new SVGPath(SVGElementType.Path, element.Attribute("d"), element.Attribute("fill"), element.Attribute("stroke"), element.Attribute("stroke-width"), element.Attribute("transform")));
             }
-            pathsegments.Clear();
+            elements.Clear();
 
             // Draw order is all paths, then circles, then rects, regardless of their order in the
             // file, so later kinds paint over earlier ones.
-            pathsegments = Root.Descendants("circle").ToList();
-            foreach (var path in pathsegments)
+            elements = Root.Descendants("circle").ToList();
+            foreach (XElement element in elements)
             {
-                XElement element = path as XElement;
                 Items.Add(new SVGCircle(SVGElementType.Circle, element.Attribute("cx"), element.Attribute("cy"), element.Attribute("r"), element.Attribute("fill"), element.Attribute("stroke"), element.Attribute("stroke-width"), element.Attribute("transform")));
             }
-            pathsegments.Clear();
+            elements.Clear();
 
-            pathsegments = Root.Descendants("rect").ToList();
-            foreach (var path in pathsegments)
+            elements = Root.Descendants("rect").ToList();
+            foreach (XElement element in elements)
             {
-                XElement element = path as XElement;
                 Items.Add(new SVGRect(SVGElementType.Rect, element.Attribute("height"), element.Attribute("width"), element.Attribute("x"), element.Attribute("y"), element.Attribute("fill"), element.Attribute("stroke"), element.Attribute("transform")));
             }
 
@@ -367,21 +362,21 @@ namespace TileDashboard.TileService
                     {
                         case SVGElementType.Path:
                             {
-                                bool BuildMode = true;
+                                bool Parsed = true;
                                 List<PointF> FillPolygon = new List<PointF>();
 
                                 while (i < item.DrawAttributes.Count)
                                 {
                                     // Path attributes come in pairs of command and coordinate
                                     // string, so every known branch advances i by two.
-                                    string[] Separator = { };
+                                    string[] Values = { };
                                     switch (item.DrawAttributes[i])
                                     {
                                         case "MAbs": //move to
-                                            Separator = item.DrawAttributes[i + 1].Split(',');
+                                            Values = item.DrawAttributes[i + 1].Split(',');
                                             // The numbers have a decimal point in any culture,
                                             // as in circles and rects.
-                                            Origin = new PointF(Single.Parse(Separator[0], CultureInfo.InvariantCulture), Single.Parse(Separator[1], CultureInfo.InvariantCulture));
+                                            Origin = new PointF(Single.Parse(Values[0], CultureInfo.InvariantCulture), Single.Parse(Values[1], CultureInfo.InvariantCulture));
                                             FillPolygon.Add(Origin);
                                             i++; i++;
                                             continue;
@@ -394,8 +389,8 @@ namespace TileDashboard.TileService
                                             continue;
 
                                         case "LAbs": // line to
-                                            Separator = item.DrawAttributes[i + 1].Split(',');
-                                            PointF LineEnd = new PointF(Single.Parse(Separator[0], CultureInfo.InvariantCulture), Single.Parse(Separator[1], CultureInfo.InvariantCulture));
+                                            Values = item.DrawAttributes[i + 1].Split(',');
+                                            PointF LineEnd = new PointF(Single.Parse(Values[0], CultureInfo.InvariantCulture), Single.Parse(Values[1], CultureInfo.InvariantCulture));
                                             g.DrawLine(new Pen(item.PenColor, item.PenWidth), Origin, LineEnd);
                                             Origin = LineEnd;
                                             FillPolygon.Add(Origin);
@@ -403,17 +398,17 @@ namespace TileDashboard.TileService
                                             continue;
 
                                         case "MRel":
-                                            Separator = item.DrawAttributes[i + 1].Split(',');
+                                            Values = item.DrawAttributes[i + 1].Split(',');
                                             // Relative moves and lines add to the current point:
                                             // from (10,10), "5,-2" gives (15,8).
-                                            Origin = new PointF(Origin.X + Single.Parse(Separator[0], CultureInfo.InvariantCulture), Origin.Y + Single.Parse(Separator[1], CultureInfo.InvariantCulture));
+                                            Origin = new PointF(Origin.X + Single.Parse(Values[0], CultureInfo.InvariantCulture), Origin.Y + Single.Parse(Values[1], CultureInfo.InvariantCulture));
                                             FillPolygon.Add(Origin);
                                             i++; i++;
                                             continue;
 
                                         case "LRel":
-                                            Separator = item.DrawAttributes[i + 1].Split(',');
-                                            PointF LineEndRel = new PointF(Origin.X + Single.Parse(Separator[0], CultureInfo.InvariantCulture), Origin.Y + Single.Parse(Separator[1], CultureInfo.InvariantCulture));
+                                            Values = item.DrawAttributes[i + 1].Split(',');
+                                            PointF LineEndRel = new PointF(Origin.X + Single.Parse(Values[0], CultureInfo.InvariantCulture), Origin.Y + Single.Parse(Values[1], CultureInfo.InvariantCulture));
                                             g.DrawLine(new Pen(item.PenColor, item.PenWidth), Origin, LineEndRel);
                                             Origin = LineEndRel;
                                             FillPolygon.Add(Origin);
@@ -424,31 +419,30 @@ namespace TileDashboard.TileService
                                             Debug.WriteLine("Unknown path action: " + item.DrawAttributes[i].ToString());
                                             // Any unknown command turns off the fill for the whole
                                             // path, but lines already drawn stay.
-                                            BuildMode = false;
+                                            Parsed = false;
                                             i++; i++;
                                             break;
                                     }
                                 }
-                                if (BuildMode)
+                                if (Parsed)
                                 {
                                     var brush = new SolidBrush(item.FillColor);
-                                    FillMode FillType = FillMode.Alternate;
                                     // Tension 0 makes FillClosedCurve fill straight-edged, and
                                     // Alternate fill means overlapping loops leave holes.
-                                    g.FillClosedCurve(brush, FillPolygon.ToArray(), FillType, 0);
+                                    g.FillClosedCurve(brush, FillPolygon.ToArray(), FillMode.Alternate, 0);
                                 }
                             }
                             break;
 
                         case SVGElementType.Circle:
                             {
-                                string[] Separator = item.DrawAttributes[0].Split(',');
+                                string[] Values = item.DrawAttributes[0].Split(',');
                                 // SVG circles are centre and radius, GDI+ wants a bounding box:
                                 // cx=20, cy=20, r=5 gives a box at (15,15) sized 10 by 10.
-                                float PosX = Single.Parse(Separator[0], CultureInfo.InvariantCulture) - Single.Parse(Separator[2], CultureInfo.InvariantCulture);
-                                float PosY = Single.Parse(Separator[1], CultureInfo.InvariantCulture) - Single.Parse(Separator[2], CultureInfo.InvariantCulture);
-                                float Width = 2 * Single.Parse(Separator[2], CultureInfo.InvariantCulture);
-                                float Height = 2 * Single.Parse(Separator[2], CultureInfo.InvariantCulture);
+                                float PosX = Single.Parse(Values[0], CultureInfo.InvariantCulture) - Single.Parse(Values[2], CultureInfo.InvariantCulture);
+                                float PosY = Single.Parse(Values[1], CultureInfo.InvariantCulture) - Single.Parse(Values[2], CultureInfo.InvariantCulture);
+                                float Width = 2 * Single.Parse(Values[2], CultureInfo.InvariantCulture);
+                                float Height = 2 * Single.Parse(Values[2], CultureInfo.InvariantCulture);
                                 g.DrawEllipse(new Pen(item.PenColor, item.PenWidth), PosX, PosY, Width, Height);
                                 // The outline is drawn before the fill, so the fill covers the
                                 // inner half of the stroke.
@@ -459,13 +453,13 @@ namespace TileDashboard.TileService
 
                         case SVGElementType.Rect:
                             {
-                                string[] Separator = item.DrawAttributes[0].Split(',');
-                                float PosX = Single.Parse(Separator[0], CultureInfo.InvariantCulture);
-                                float PosY = Single.Parse(Separator[1], CultureInfo.InvariantCulture);
+                                string[] Values = item.DrawAttributes[0].Split(',');
+                                float PosX = Single.Parse(Values[0], CultureInfo.InvariantCulture);
+                                float PosY = Single.Parse(Values[1], CultureInfo.InvariantCulture);
                                 // Index 3 is width and 2 is height, following the order stored by
                                 // SVGRect.
-                                float Width = Single.Parse(Separator[3], CultureInfo.InvariantCulture);
-                                float Height = Single.Parse(Separator[2], CultureInfo.InvariantCulture);
+                                float Width = Single.Parse(Values[3], CultureInfo.InvariantCulture);
+                                float Height = Single.Parse(Values[2], CultureInfo.InvariantCulture);
 
                                 // Rotation is applied whenever the angle is non-zero, also about
                                 // a centre on an axis, such as x = 0.
