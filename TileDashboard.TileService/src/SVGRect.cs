@@ -25,15 +25,15 @@ namespace TileDashboard.TileService
             if (Height != null && Width != null && X != null && Y != null)
             {
                 // XAttribute.ToString() yields name="value", so the regex takes the text between
-                // the quotes; for height="40" SH is "40".
-                string SH = Regex.Match(Height.ToString(), "\"([^\"]*)\"").Groups[1].Value;
-                string SW = Regex.Match(Width.ToString(), "\"([^\"]*)\"").Groups[1].Value;
-                string SX = Regex.Match(X.ToString(), "\"([^\"]*)\"").Groups[1].Value;
-                string SY = Regex.Match(Y.ToString(), "\"([^\"]*)\"").Groups[1].Value;
+                // the quotes; for height="40" RectHeight is "40".
+                string RectHeight = Regex.Match(Height.ToString(), "\"([^\"]*)\"").Groups[1].Value;
+                string RectWidth = Regex.Match(Width.ToString(), "\"([^\"]*)\"").Groups[1].Value;
+                string RectX = Regex.Match(X.ToString(), "\"([^\"]*)\"").Groups[1].Value;
+                string RectY = Regex.Match(Y.ToString(), "\"([^\"]*)\"").Groups[1].Value;
 
                 // Stored order is X,Y,Height,Width; DrawOnCanvas reads index 2 as height and 3 as
                 // width, so both sides must change together.
-                DrawAttributes.Add(SX + "," + SY + "," + SH + "," + SW);
+                DrawAttributes.Add(RectX + "," + RectY + "," + RectHeight + "," + RectWidth);
             }
 
             // Expects rotate(angle x y) or rotate(angle), the values separated by spaces or commas
